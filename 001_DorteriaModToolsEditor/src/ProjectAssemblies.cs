@@ -1,61 +1,75 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Linq;
-using System.Reflection;
-using UnityEditor.Compilation;
-using UnityEngine;
-using Assembly = System.Reflection.Assembly;
-
 namespace Dorteria.ModTools.Editor
 {
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
+    using UnityEditor;
+    using UnityEditor.Compilation;
+    using UnityEngine;
+
+    /// <summary>
+    /// Lists the project's own player script assemblies so that each one comes after every other
+    /// listed assembly it references.
+    /// </summary>
     public static class ProjectAssemblies
     {
-        /// <summary>
-        /// Assembly names listed here are left out of ProjectAssemblyNames; the list is set before
-        /// GetProjectAssemblies reads it.
-        /// </summary>
-        public static List<string> IgnoredProjectAssembliesNames { get; }
-        public static ReadOnlyCollection<string> ProjectAssemblyFileNames { get; private set; }
-        public static ReadOnlyCollection<string> ProjectAssemblyNames { get; private set; }
+        private static readonly List<string> _ignoredProjectAssembliesNames;
 
         static ProjectAssemblies()
         {
-            IgnoredProjectAssembliesNames = new List<string>
-            {
+            // Assemblies named here are removed before ordering, so they never appear in
+            // ProjectAssemblyNames and are never searched for types. Names must match exactly.
+            _ignoredProjectAssembliesNames = new List<string> {
+                "Unity.TextMeshPro",
+                "UnityEngine.UI",
+                "Unity.Mathematics",
                 "Unity.Analytics.DataPrivacy",
                 "UnityEngine.TestRunner",
                 "com.unity.multiplayer-hlapi.Runtime",
                 "Unity.Timeline",
                 "UnityEngine.SpatialTracking",
-                "UnityEngine.XR.LegacyInputHelpers"
+                "Unity.VisualScripting.Core",
+                "Unity.VisualScripting.Flow",
+                "Unity.VisualScripting.State",
+                "UnityEngine.XR.LegacyInputHelpers",
             };
 
-            var projectAssemblyNames = GetProjectAssemblies();
-            ProjectAssemblyNames = projectAssemblyNames.AsReadOnly();
-            ProjectAssemblyFileNames = projectAssemblyNames.Select(x => x + ".dll").ToList().AsReadOnly();
+            // Computed once, when the class is first used. Assemblies added or removed later are
+            // not picked up while this AppDomain lives.
+            var assemblyNames = GetProjectAssemblies();
+            ProjectAssemblyNames = assemblyNames.AsReadOnly();
+            // Same order as ProjectAssemblyNames, e.g. "Game.Core" becomes "Game.Core.dll".
+            ProjectAssemblyFileNames = assemblyNames.Select(x => x + ".dll").ToList().AsReadOnly();
         }
 
-        public static List<Assembly> GetAssemblies()
-        {
-            var projectAssemblies = ProjectAssemblyNames;
-            // Grouping by name keeps the first loaded assembly for each name, so duplicate loads
-            // do not break ToDictionary.
-            var loadedAssemblies = AppDomain.CurrentDomain.GetAssemblies().GroupBy(x => x.GetName().Name)
-                .ToDictionary(x => x.Key, x => x.First());
+        public static List<string> IgnoredProjectAssembliesNames => _ignoredProjectAssembliesNames;
 
-            var list = new List<Assembly>(projectAssemblies.Count);
-            foreach (var projectAssembly in projectAssemblies)
+        public static ReadOnlyCollection<string> ProjectAssemblyFileNames { get; private set; }
+
+        public static ReadOnlyCollection<string> ProjectAssemblyNames { get; private set; }
+
+        public static List<System.Reflection.Assembly> GetAssemblies()
+        {
+            var searchNames = ProjectAssemblyNames;
+            // Several loaded assemblies can share a simple name. Grouping keeps only the first per
+            // name, so ToDictionary does not throw on a duplicate key.
+            var loadedAssemblies = AppDomain.CurrentDomain.GetAssemblies().GroupBy(x => x.GetName().Name).ToDictionary(x => x.Key, x => x.First());
+            var list = new List<System.Reflection.Assembly>(searchNames.Count);
+
+            foreach (var name in searchNames)
             {
-                if (loadedAssemblies.TryGetValue(projectAssembly, out var assembly))
+                // An assembly that is not loaded is logged and skipped. The result can then be
+                // shorter than ProjectAssemblyNames, but it keeps the same order.
+                if (loadedAssemblies.TryGetValue(name, out var assembly))
                 {
                     list.Add(assembly);
                 }
                 else
                 {
-                    // Missing assemblies are logged and skipped, so the returned list can be
-                    // shorter than ProjectAssemblyNames.
-                    Debug.LogError("Unable to find assembly '" + projectAssembly + "' loaded in the current app domain.");
+                    UnityEngine.Debug.LogError($"Unable to find assembly '{name}' loaded in the current app domain.");
                 }
             }
 
@@ -67,27 +81,22 @@ namespace Dorteria.ModTools.Editor
             return GetTypes(typeof(T), includeAbstractTypesAndInterfaces);
         }
 
+        /// <summary>
+        /// Can return requestedType itself when a project assembly declares it. If any type in an
+        /// assembly fails to load, assembly.GetTypes throws and the whole search ends.
+        /// </summary>
         public static List<Type> GetTypes(Type requestedType, bool includeAbstractTypesAndInterfaces)
         {
             var list = new List<Type>();
 
-            var assemblies = GetAssemblies();
-            foreach (var assembly in assemblies)
+            foreach (var assembly in GetAssemblies())
             {
-                // GetTypes throws ReflectionTypeLoadException if any type in an assembly fails to
-                // load.
-                var types = assembly.GetTypes();
-                foreach (var type in types)
+                foreach (var type in assembly.GetTypes())
                 {
-                    if (!requestedType.IsAssignableFrom(type))
-                    {
-                        continue;
-                    }
-
-                    if (!includeAbstractTypesAndInterfaces && (type.IsAbstract || type.IsInterface))
-                    {
-                        continue;
-                    }
+                    if (!requestedType.IsAssignableFrom(type)) continue;
+                    // Static classes are abstract and sealed, so excluding abstract types also
+                    // excludes them.
+                    if (!includeAbstractTypesAndInterfaces && (type.IsAbstract || type.IsInterface)) continue;
 
                     list.Add(type);
                 }
@@ -97,65 +106,76 @@ namespace Dorteria.ModTools.Editor
         }
 
         /// <summary>
-        /// Orders the Player assemblies so that each one comes after any queued assembly it
-        /// references. This uses the same deferral counter as DetermineLoadOrder.
+        /// A reference blocks an assembly only while that reference is still queued. References to
+        /// engine, ignored or already placed assemblies are never waited on.
         /// </summary>
         private static List<string> GetProjectAssemblies()
         {
-            var assemblies = CompilationPipeline.GetAssemblies(AssembliesType.Player);
-            var result = new List<string>(assemblies.Length);
+            // Player assemblies only, so editor-only assemblies are never in the list.
+            var compilationAssemblies = CompilationPipeline.GetAssemblies(AssembliesType.Player);
+            compilationAssemblies = compilationAssemblies.Where(x => !IgnoredProjectAssembliesNames.Contains(x.name)).ToArray();
+            var projectAssembliesInOrder = new List<string>(compilationAssemblies.Length);
 
-            var counter = 0;
-            var assemblyQueue = new Queue<UnityEditor.Compilation.Assembly>(assemblies);
-            while (assemblyQueue.Count > 0)
+            // Counts requeues in a row. When it reaches the queue length, every remaining assembly
+            // has been requeued since the last placement, so no further pass can place any of
+            // them.
+            int valuesWithoutChange = 0;
+            Queue<UnityEditor.Compilation.Assembly> remainingAssemblies = new Queue<UnityEditor.Compilation.Assembly>(compilationAssemblies);
+
+            while (remainingAssemblies.Count > 0)
             {
-                if (counter >= assemblyQueue.Count)
+                // Example: A and B reference each other. A is requeued (count 1), B is requeued
+                // (count 2), and 2 >= 2 throws, listing both with their references.
+                if (valuesWithoutChange >= remainingAssemblies.Count)
                 {
-                    throw new Exception(
-                        "Unable to determine load order for assemblies. Either there is a circular dependency or the code is bugged.");
-                }
+                    string message = $"Unable to determine load order for assemblies. Either there is a circular dependency or the code is bugged.";
 
-                var foundDependency = false;
-
-                var currentAssembly = assemblyQueue.Dequeue();
-
-                // An ignored assembly is dropped without resetting the counter. It also leaves the
-                // queue, so assemblies that reference it are no longer held back by it.
-                if (IgnoredProjectAssembliesNames.Contains(currentAssembly.name))
-                {
-                    continue;
-                }
-
-                foreach (var reference in currentAssembly.assemblyReferences)
-                {
-                    foreach (var assembly in assemblyQueue)
+                    foreach (var missing in remainingAssemblies)
                     {
-                        if (assembly.name == reference.name)
+                        message += $"{Environment.NewLine}{missing.name}";
+
+                        foreach (var dependency in missing.assemblyReferences)
                         {
-                            foundDependency = true;
+                            message += $"{Environment.NewLine}    Ref: {dependency.name}";
+                        }
+                    }
+
+                    throw new Exception(message);
+                }
+
+                bool hasUnloadedDependencies = false;
+
+                var assemblyCurrent = remainingAssemblies.Dequeue();
+
+                foreach (var dependency in assemblyCurrent.assemblyReferences)
+                {
+                    foreach (var reference in remainingAssemblies)
+                    {
+                        if (reference.name == dependency.name)
+                        {
+                            hasUnloadedDependencies = true;
                             break;
                         }
                     }
 
-                    if (foundDependency)
-                    {
-                        break;
-                    }
+                    if (hasUnloadedDependencies) break;
                 }
 
-                if (foundDependency)
+                if (hasUnloadedDependencies)
                 {
-                    counter++;
-                    assemblyQueue.Enqueue(currentAssembly);
+                    valuesWithoutChange++;
+                    remainingAssemblies.Enqueue(assemblyCurrent);
                 }
                 else
                 {
-                    counter = 0;
-                    result.Add(currentAssembly.name);
+                    // Reset because one more assembly has been placed, which may unblock the ones
+                    // already requeued.
+                    valuesWithoutChange = 0;
+                    projectAssembliesInOrder.Add(assemblyCurrent.name);
                 }
             }
 
-            return result;
+            return projectAssembliesInOrder;
         }
     }
 }
