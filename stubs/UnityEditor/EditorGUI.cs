@@ -35,7 +35,7 @@ namespace UnityEditor
         }
 
         public static int Popup(GUIContent label, int selectedIndex, GUIContent[] displayedOptions, params GUILayoutOption[] options) => Popup(label.text, selectedIndex, displayedOptions);
-        public static int Popup(int selectedIndex, GUIContent[] displayedOptions, params GUILayoutOption[] options) => Popup(null, selectedIndex, displayedOptions);
+        public static int Popup(int selectedIndex, GUIContent[] displayedOptions, params GUILayoutOption[] options) => Popup((string)null, selectedIndex, displayedOptions);
 
         static int Popup(string label, int selectedIndex, GUIContent[] displayedOptions)
         {
