@@ -1321,8 +1321,8 @@ namespace Dorteria.ModTools.Editor
 
                     foreach (var dependentPrefab in dependentPrefabs)
                     {
-                        var prefab = (GameObject)AssetDatabase.LoadAssetAtPath(dependentPrefab, typeof(GameObject));
-                        var instantiatedPrefab = (GameObject)PrefabUtility.InstantiatePrefab(prefab);
+                        var dependentPrefabAsset = (GameObject)AssetDatabase.LoadAssetAtPath(dependentPrefab, typeof(GameObject));
+                        var instantiatedPrefab = (GameObject)PrefabUtility.InstantiatePrefab(dependentPrefabAsset);
 
                         instantiatedPrefab.transform.parent = prefabHelper.transform;
                         // Add throws if a path repeats. GetPrefabDependencies returns each path

@@ -1,3 +1,4 @@
+using Dorteria.ModTools.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -159,3 +159,12 @@ namespace Unity.IO.Compression
 
     public enum CompressionMode { Decompress = 0, Compress = 1 }
 }
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class UnityAPICompatibilityVersionAttribute : Attribute
+    {
+        public UnityAPICompatibilityVersionAttribute(string version, bool checkOnlyUnityVersion) { }
+    }
+}
