@@ -284,6 +284,8 @@ namespace Dorteria.ModTools.Editor
                 return;
             }
 
+            _plugins.ForEach(x => x.OnCompleteAndSaveStarted());
+
             // A fresh id on every save. The Steam side file and the manifest written later both
             // carry this same value.
             _buildId = Guid.NewGuid();
@@ -574,7 +576,7 @@ namespace Dorteria.ModTools.Editor
                     var filename2 = filename;
 
                     //remove project assemblies, Unity & System assemblies, Mono.CompilerServices.SymbolWriter.dll
-                    if (ProjectAssemblies.ProjectAssemblyNames.Any(x => filename2.ToLower() == x.ToLower()))
+                    if (ProjectAssemblies.ProjectAssemblyFileNames.Any(x => filename2.ToLower() == x.ToLower()))
                     {
                         //read the file
                         var fileData = new byte[compressedSize];
@@ -1036,7 +1038,7 @@ namespace Dorteria.ModTools.Editor
                                 EditorGUILayout.EndScrollView();
                             }
 
-                            _plugins.ForEach(x => x.OnGUI_BeforeAssembliesList());
+                            _plugins.ForEach(x => x.OnGUI_End());
 
                             // Removals are done after the loops, because removing from a list
                             // while a foreach walks it would throw.
@@ -1409,10 +1411,9 @@ namespace Dorteria.ModTools.Editor
         {
             var wasAdded = false;
 
-            foreach (var assemblyName in ProjectAssemblies.ProjectAssemblyNames)
+            foreach (var assemblyName in ProjectAssemblies.ProjectAssemblyFileNames)
             {
-                // Backslashes in this path are accepted by .NET path handling on Windows only.
-                var assemblyFile = string.IsNullOrEmpty(directory) ? new FileInfo(Path.Combine(_projectDirectory, Path.Combine("Library\\ScriptAssemblies\\", assemblyName))) : new FileInfo(Path.Combine(directory, assemblyName));
+                var assemblyFile = string.IsNullOrEmpty(directory) ? new FileInfo(Path.Combine(_projectDirectory, Path.Combine("Library/ScriptAssemblies/", assemblyName))) : new FileInfo(Path.Combine(directory, assemblyName));
 
                 var modAssembly = SaveProjectAssembly(assemblyFile);
 
