@@ -212,3 +212,12 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    public class Collider : Component { }
+    public class BoxCollider : Collider { }
+    public class MeshCollider : Collider { }
+    public class Renderer : Component { }
+    public class MeshRenderer : Renderer { }
+}
