@@ -62,12 +62,12 @@ namespace Dorteria.SimplePlanes.ModTools.Parts
         {
         }
 
-        public PartModifierReferenceProperty(string name, string value, string tooltip, bool isReadOnlyName)
+        public PartModifierReferenceProperty(string name, string value, string tooltip, bool readOnlyName)
         {
             Name = name;
             Value = value;
             Tooltip = tooltip;
-            IsReadOnlyName = isReadOnlyName;
+            IsReadOnlyName = readOnlyName;
         }
 
         public string Name;

@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Dorteria.ModTools.Editor;
 using Dorteria.SimplePlanes.ModTools.Parts;
 using UnityEditor;
 using UnityEngine;

@@ -131,6 +131,8 @@ namespace UnityEditor
     public static class PrefabUtility
     {
         /// <summary>Writes the object's hierarchy to path and returns the loaded prefab asset.</summary>
+        public static GameObject CreatePrefab(string path, GameObject go) => CreatePrefab(path, go, ReplacePrefabOptions.Default);
+
         public static GameObject CreatePrefab(string path, GameObject go, ReplacePrefabOptions options)
         {
             path = AssetDatabase.Normalize(path);

@@ -19,6 +19,7 @@ namespace UnityEditor
         public static void PrefixLabel(GUIContent label) => GUIRecorder.Label(label.text);
         public static void SelectableLabel(string text, params GUILayoutOption[] options) => GUIRecorder.Field("SelectableLabel", null, text);
         public static string TextField(string text, params GUILayoutOption[] options) => GUIRecorder.Field("TextField", null, text) ?? text;
+        public static string TextField(string label, string text, params GUILayoutOption[] options) => GUIRecorder.Field("TextField", label, text) ?? text;
         public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) => GUIRecorder.Field("TextArea", null, text) ?? text;
         public static int IntField(int value, params GUILayoutOption[] options) => int.TryParse(GUIRecorder.Field("IntField", null, value), out var typed) ? typed : value;
 
@@ -58,6 +59,7 @@ namespace UnityEditor
 
         public static bool PropertyField(SerializedProperty property, params GUILayoutOption[] options) => PropertyField(property, false, options);
         public static bool PropertyField(SerializedProperty property, bool includeChildren, params GUILayoutOption[] options) => EditorGUI.PropertyField(default, property, null, includeChildren);
+        public static bool PropertyField(SerializedProperty property, GUIContent label, params GUILayoutOption[] options) => EditorGUI.PropertyField(default, property, label, false);
         public static bool PropertyField(SerializedProperty property, GUIContent label, bool includeChildren, params GUILayoutOption[] options) => EditorGUI.PropertyField(default, property, label, includeChildren);
     }
 

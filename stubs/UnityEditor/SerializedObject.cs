@@ -105,6 +105,19 @@ namespace UnityEditor
             else list.Insert(index, item);
         }
 
+        public void DeleteArrayElementAtIndex(int index)
+        {
+            var items = ((IList)Value).Cast<object>().ToList();
+            items.RemoveAt(index);
+            if (_field.FieldType.IsArray)
+            {
+                var shrunk = Array.CreateInstance(_field.FieldType.GetElementType(), items.Count);
+                for (var i = 0; i < items.Count; i++) shrunk.SetValue(items[i], i);
+                Value = shrunk;
+            }
+            else ((IList)Value).RemoveAt(index);
+        }
+
         public SerializedProperty FindPropertyRelative(string relativePropertyPath)
         {
             var field = UnityEngine.Serialization.SerializedFields(ValueType).FirstOrDefault(x => x.Name == relativePropertyPath);

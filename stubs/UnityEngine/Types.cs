@@ -39,6 +39,15 @@ namespace UnityEngine
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
+        public static Vector3 operator *(Quaternion q, Vector3 v)
+        {
+            var u = new Vector3(q.x, q.y, q.z);
+            var t = Vector3.Cross(u, v);
+            t = new Vector3(t.x * 2, t.y * 2, t.z * 2);
+            var c = Vector3.Cross(u, t);
+            return new Vector3(v.x + q.w * t.x + c.x, v.y + q.w * t.y + c.y, v.z + q.w * t.z + c.z);
+        }
+
         /// <summary>The shortest rotation turning direction from into direction to.</summary>
         public static Quaternion FromToRotation(Vector3 from, Vector3 to)
         {
