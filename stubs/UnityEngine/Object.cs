@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("UnityEditor")]
+[assembly: InternalsVisibleTo("Host")]
 
 namespace UnityEngine
 {

@@ -1,0 +1,90 @@
+// The start: plays the Unity Editor's part for the mod tools, no more. Opens a project folder, compiles and
+// loads its scripts, loads both editor parts, runs their start-up, registers menu items, then runs the steps
+// given on the command line and prints the windows' GUI and the log.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEditor;
+using UnityEditor.Compilation;
+using UnityEngine;
+
+public static class Host
+{
+    /// <summary>Menu items by path: the command and its validator, if any.</summary>
+    public static readonly Dictionary<string, (MethodInfo command, MethodInfo validator)> Menu = new Dictionary<string, (MethodInfo, MethodInfo)>();
+
+    public static int Main(string[] args)
+    {
+        var project = args.Length > 0 && !args[0].Contains('=') && Directory.Exists(args[0]) ? args[0] : Path.Combine(AppContext.BaseDirectory, "../../../../Project");
+        Open(project);
+        foreach (var step in args.Skip(args.Length > 0 && Directory.Exists(args[0]) ? 1 : 0)) Run(step);
+        Print();
+        return 0;
+    }
+
+    /// <summary>Opens the project: compiles and loads its scripts and the editor parts, runs [InitializeOnLoad] and registers menus.</summary>
+    public static void Open(string projectFolder)
+    {
+        Directory.SetCurrentDirectory(Path.GetFullPath(projectFolder));
+        AppDomain.CurrentDomain.AssemblyResolve += (_, e) => new AssemblyName(e.Name).Name == "UnityEditor.dll" ? typeof(Editor).Assembly : null;
+        var output = Path.Combine(Directory.GetCurrentDirectory(), "Library/ScriptAssemblies");
+        foreach (var error in CompilationPipeline.Compile(output)) UnityEngine.Debug.LogError(error);
+        foreach (var assembly in CompilationPipeline.GetAssemblies(AssembliesType.Player).Where(x => File.Exists(x.outputPath))) System.Reflection.Assembly.Load(File.ReadAllBytes(assembly.outputPath));
+        var editorAssemblies = new[] { typeof(Dorteria.ModTools.Editor.ModBuilderWindow).Assembly, typeof(Dorteria.SimplePlanes.ModTools.Editor.MenuItems).Assembly };
+        foreach (var type in editorAssemblies.SelectMany(x => x.GetTypes()).Where(x => x.IsDefined(typeof(InitializeOnLoadAttribute))))
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+        foreach (var method in editorAssemblies.SelectMany(x => x.GetTypes()).SelectMany(x => x.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+            foreach (var item in method.GetCustomAttributes<MenuItem>())
+            {
+                Menu.TryGetValue(item.menuItem, out var entry);
+                Menu[item.menuItem] = item.validate ? (entry.command, method) : (method, entry.validator);
+            }
+    }
+
+    /// <summary>Runs one step: menu=Path, type=Label=Value, click=Text, answer=true|false, file=Path, tick.</summary>
+    public static void Run(string step)
+    {
+        var parts = step.Split('=', 2);
+        var value = parts.Length > 1 ? parts[1] : string.Empty;
+        switch (parts[0])
+        {
+            case "menu": RunMenu(value); break;
+            case "type": var typed = value.Split('=', 2); GUIRecorder.Type(typed[0], typed[1]); break;
+            case "click": GUIRecorder.Click(value); break;
+            case "answer": EditorUtility.DialogAnswers.Enqueue(bool.Parse(value)); break;
+            case "file": EditorUtility.FilePanelAnswers.Enqueue(Path.GetFullPath(value)); break;
+            case "tick": EditorApplication.Tick(); break;
+            default: throw new ArgumentException("Unknown step: " + step);
+        }
+        Repaint();
+    }
+
+    public static void RunMenu(string path)
+    {
+        if (!Menu.TryGetValue(path, out var entry) || entry.command == null) throw new ArgumentException("No menu item: " + path);
+        if (entry.validator != null && !(bool)entry.validator.Invoke(null, null)) { UnityEngine.Debug.Log("Menu item disabled: " + path); return; }
+        entry.command.Invoke(null, entry.command.GetParameters().Length == 0 ? null : new object[] { new MenuCommand() });
+    }
+
+    /// <summary>Passes OnGUI to every open window until the host's input is used up (at most a few passes).</summary>
+    public static void Repaint()
+    {
+        for (var i = 0; i < 3; i++)
+        {
+            foreach (var window in EditorWindow.OpenWindows.ToList()) window.DoGUI();
+            if (!GUIRecorder.HasPendingInput) break;
+        }
+        EditorApplication.Tick();
+    }
+
+    public static void Print()
+    {
+        foreach (var window in EditorWindow.OpenWindows.ToList())
+        {
+            Console.WriteLine("== Window: " + window.titleContent.text);
+            window.DoGUI().ForEach(Console.WriteLine);
+        }
+    }
+}
