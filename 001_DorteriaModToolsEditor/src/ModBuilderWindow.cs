@@ -1488,7 +1488,7 @@ namespace Dorteria.ModTools.Editor
             {
                 // Written to memory first, because SaveAssembly needs the full byte count for the
                 // length prefix.
-                assemblyDef.Write(ms, new WriterParameters { WriteSymbols = true });
+                assemblyDef.Write(ms, new WriterParameters { WriteSymbols = assemblyDef.MainModule.HasSymbols });
                 outAssemblyData = ms.ToArray();
             }
 
