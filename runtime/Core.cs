@@ -31,8 +31,19 @@ namespace Dorteria.ModTools.Core
     /// <summary>Headers that mark the data held in a mod's assets.</summary>
     public static class AssetHeaders
     {
-        /// <summary>Starts every assembly stored as a .bytes asset; the big-endian length and the raw assembly follow.</summary>
-        public static byte[] AssemblyHeader => Encoding.ASCII.GetBytes("DMTASM01");
+        /// <summary>
+        /// The 128 bytes that start every assembly stored as a .bytes asset; the 4-byte big-endian length and the
+        /// raw assembly follow, so readers skip 132 bytes.
+        /// </summary>
+        public static byte[] AssemblyHeader
+        {
+            get
+            {
+                var header = new byte[128];
+                Encoding.ASCII.GetBytes("DorteriaModAssembly").CopyTo(header, 0);
+                return header;
+            }
+        }
     }
 
     public static class Utilities
