@@ -41,9 +41,10 @@ namespace UnityEditor
         /// </summary>
         public static string BuildPlayer(string[] levels, string locationPathName, BuildTarget target, BuildOptions options)
         {
-            var errors = Compilation.CompilationPipeline.Compile(Path.Combine(Directory.GetCurrentDirectory(), "Library/ScriptAssemblies"));
+            var output = Path.Combine(Directory.GetCurrentDirectory(), "Temp/PlayerScriptAssemblies", Guid.NewGuid().ToString());
+            var errors = Compilation.CompilationPipeline.Compile(output);
             if (errors.Count > 0) return string.Join(Environment.NewLine, errors);
-            var assemblies = Compilation.CompilationPipeline.GetAssemblies(Compilation.AssembliesType.Player).Select(x => x.outputPath).Where(File.Exists).ToList();
+            var assemblies = Compilation.CompilationPipeline.GetAssemblies(Compilation.AssembliesType.Player).Select(x => Path.Combine(output, x.name + ".dll")).Where(File.Exists).ToList();
             if (target == BuildTarget.Android)
             {
                 using (var apk = ZipFile.Open(locationPathName, ZipArchiveMode.Create))
