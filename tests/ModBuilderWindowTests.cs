@@ -89,4 +89,25 @@ public class ModBuilderWindowTests
         }
         Assert.Equal("My Mod", File.ReadAllText(Path.Combine(Project, "out/MyMod.spmod-info")));
     }
+
+    [Fact]
+    public void SaveModAndroidExtractsAssembliesFromTheApkIntoTheBundle()
+    {
+        var target = Path.Combine(Project, "out/MyMod.spmod-android");
+        Directory.CreateDirectory(Path.GetDirectoryName(target));
+        File.Delete(Path.Combine(Project, "Assets/_ModAssets_/MyMod-Example.Scripts.dll.bytes"));
+        Host.Run("file=" + target);
+        Host.Run("click=Save Mod - Android");
+
+        using (var bundle = ZipFile.OpenRead(target))
+        {
+            var entry = bundle.GetEntry("Assets/_ModAssets_/MyMod-Example.Scripts.dll.bytes");
+            var bytes = new MemoryStream();
+            entry.Open().CopyTo(bytes);
+            using (var assembly = AssemblyDefinition.ReadAssembly(new MemoryStream(bytes.ToArray().Skip(132).ToArray())))
+            {
+                Assert.Equal("MyMod-Example.Scripts", assembly.Name.Name);
+            }
+        }
+    }
 }
