@@ -197,15 +197,12 @@ namespace UnityEditor
         public static readonly Queue<bool> DialogAnswers = new Queue<bool>();
         /// <summary>The host's answers to file panels, in order; with none left a panel is cancelled.</summary>
         public static readonly Queue<string> FilePanelAnswers = new Queue<string>();
-        /// <summary>Titles of the dialogs shown, in order.</summary>
-        public static readonly List<string> DialogsShown = new List<string>();
 
         public static bool DisplayDialog(string title, string message, string ok) => DisplayDialog(title, message, ok, null);
 
         public static bool DisplayDialog(string title, string message, string ok, string cancel)
         {
             var answer = DialogAnswers.Count > 0 ? DialogAnswers.Dequeue() : true;
-            DialogsShown.Add(title);
             Debug.Log("Dialog '" + title + "': " + message + " -> " + (answer ? ok : cancel ?? ok));
             return answer;
         }

@@ -81,15 +81,10 @@ namespace UnityEngine
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
         public static void FlexibleSpace() { }
-        public static void Label(string text, params GUILayoutOption[] options) => GUIRecorder.Label(text);
         public static bool Button(string text, params GUILayoutOption[] options) => GUIRecorder.Button("Button", text);
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUIRecorder.Button("Button", text);
         public static bool Button(GUIContent content, params GUILayoutOption[] options) => GUIRecorder.Button("Button", content.text);
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIRecorder.Button("Button", content.text);
     }
-
-    public static class GUI
-    {
-        public static bool enabled { get => GUIRecorder.DisabledDepth == 0; set => GUIRecorder.DisabledDepth = value ? 0 : 1; }
-    }
 }
+

@@ -105,10 +105,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        /// <summary>Every line logged, in order, so the host can print it.</summary>
-        public static readonly System.Collections.Generic.List<string> Lines = new System.Collections.Generic.List<string>();
-
-        static void Write(string kind, object message) { var line = kind + message; Lines.Add(line); Console.WriteLine(line); }
+        static void Write(string kind, object message) => Console.WriteLine(kind + message);
         public static void Log(object message) => Write("[Log] ", message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write("[Warning] ", message);
