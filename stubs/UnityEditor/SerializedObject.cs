@@ -76,13 +76,16 @@ namespace UnityEditor
         public int arraySize => (Value as IList)?.Count ?? 0;
         public bool isExpanded { get; set; } = true;
 
+        /// <summary>The [CustomPropertyDrawer] classes of the loaded assemblies, found once on first use.</summary>
+        static readonly Lazy<List<Type>> DrawerTypes = new Lazy<List<Type>>(() => AppDomain.CurrentDomain.GetAssemblies().SelectMany(MonoScript.TypesOf)
+            .Where(t => typeof(PropertyDrawer).IsAssignableFrom(t) && !t.IsAbstract && t.IsDefined(typeof(CustomPropertyDrawer))).ToList());
+
         internal PropertyDrawer Drawer
         {
             get
             {
                 var attributeTypes = _index < 0 ? _field.GetCustomAttributes<PropertyAttribute>().Select(x => x.GetType()) : Enumerable.Empty<Type>();
-                var drawerType = AppDomain.CurrentDomain.GetAssemblies().SelectMany(MonoScript.TypesOf).Where(t => typeof(PropertyDrawer).IsAssignableFrom(t) && !t.IsAbstract)
-                    .FirstOrDefault(t => t.GetCustomAttributes<CustomPropertyDrawer>().Any(a => a.Type == ValueType || attributeTypes.Contains(a.Type)));
+                var drawerType = DrawerTypes.Value.FirstOrDefault(t => t.GetCustomAttributes<CustomPropertyDrawer>().Any(a => a.Type == ValueType || attributeTypes.Contains(a.Type)));
                 return drawerType == null ? null : (PropertyDrawer)Activator.CreateInstance(drawerType);
             }
         }
