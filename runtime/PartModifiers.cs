@@ -27,3 +27,12 @@ namespace Dorteria.SimplePlanes.ModTools.Parts
         public T PartModifier;
     }
 }
+
+namespace Dorteria.SimplePlanes.ModTools.Parts.Attributes
+{
+    /// <summary>Marks a field of a part modifier as one of its properties; the part modifier script template imports this namespace.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class PartModifierPropertyAttribute : Attribute
+    {
+    }
+}

@@ -8,21 +8,7 @@ using Xunit;
 
 public class ModBuilderWindowTests
 {
-    static readonly string Project = CopyProject();
-
-    static string CopyProject()
-    {
-        var source = Path.Combine(System.AppContext.BaseDirectory, "../../../../example/Project");
-        var target = Path.Combine(Path.GetTempPath(), "modtools-" + System.Guid.NewGuid());
-        foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Where(x => !x.Contains("Library")))
-        {
-            var copy = Path.Combine(target, Path.GetRelativePath(source, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        Host.Open(target);
-        return target;
-    }
+    static readonly string Project = TestProject.Folder;
 
     [Fact]
     public void MenuItemOpensTheWindowWithItsGUI()

@@ -15,6 +15,9 @@ public static class Host
     /// <summary>Menu items by path: the command and its validator, if any.</summary>
     public static readonly Dictionary<string, (MethodInfo command, MethodInfo validator)> Menu = new Dictionary<string, (MethodInfo, MethodInfo)>();
 
+    /// <summary>The inspectors shown by the last "inspect" step, drawn after each step like the windows.</summary>
+    public static readonly List<Editor> Inspectors = new List<Editor>();
+
     public static int Main(string[] args)
     {
         var project = args.Length > 0 && !args[0].Contains('=') && Directory.Exists(args[0]) ? args[0] : Path.Combine(AppContext.BaseDirectory, "../../../../Project");
@@ -30,7 +33,7 @@ public static class Host
         Directory.SetCurrentDirectory(Path.GetFullPath(projectFolder));
         AppDomain.CurrentDomain.AssemblyResolve += (_, e) => new AssemblyName(e.Name).Name == "UnityEditor.dll" ? typeof(Editor).Assembly : null;
         var output = Path.Combine(Directory.GetCurrentDirectory(), "Library/ScriptAssemblies");
-        foreach (var error in CompilationPipeline.Compile(output)) UnityEngine.Debug.LogError(error);
+        foreach (var error in CompilationPipeline.Compile(output, true)) UnityEngine.Debug.LogError(error);
         foreach (var assembly in CompilationPipeline.GetAssemblies(AssembliesType.Player).Where(x => File.Exists(x.outputPath))) System.Reflection.Assembly.Load(File.ReadAllBytes(assembly.outputPath));
         var editorAssemblies = new[] { typeof(Dorteria.ModTools.Editor.ModBuilderWindow).Assembly, typeof(Dorteria.SimplePlanes.ModTools.Editor.MenuItems).Assembly };
         foreach (var type in editorAssemblies.SelectMany(x => x.GetTypes()).Where(x => x.IsDefined(typeof(InitializeOnLoadAttribute))))
@@ -41,9 +44,13 @@ public static class Host
                 Menu.TryGetValue(item.menuItem, out var entry);
                 Menu[item.menuItem] = item.validate ? (entry.command, method) : (method, entry.validator);
             }
+        for (var i = 0; i < 100 && EditorApplication.update != null; i++) EditorApplication.Tick();
     }
 
-    /// <summary>Runs one step: menu=Path, type=Label=Value, click=Text, answer=true|false, file=Path, tick.</summary>
+    /// <summary>
+    /// Runs one step: menu=Path, place=Prefab asset path, select=Object[,Object...] (scene path or asset path),
+    /// inspect=Object, type=Label=Value, click=Text, answer=true|false, file=Path, exec=Class.Method, tick.
+    /// </summary>
     public static void Run(string step)
     {
         var parts = step.Split('=', 2);
@@ -51,6 +58,17 @@ public static class Host
         switch (parts[0])
         {
             case "menu": RunMenu(value); break;
+            case "place": PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>(value)); break;
+            case "select": Selection.objects = value.Split(',').Select(Find).ToArray(); break;
+            case "inspect":
+                Inspectors.Clear();
+                Inspectors.AddRange(((GameObject)Find(value)).GetComponents<Component>().Where(x => !(x is Transform)).Select(x => Editor.CreateEditor(x)));
+                break;
+            case "exec":
+                var dot = value.LastIndexOf('.');
+                AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetType(value.Substring(0, dot))).First(x => x != null)
+                    .GetMethod(value.Substring(dot + 1), BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
+                break;
             case "type": var typed = value.Split('=', 2); GUIRecorder.Type(typed[0], typed[1]); break;
             case "click": GUIRecorder.Click(value); break;
             case "answer": EditorUtility.DialogAnswers.Enqueue(bool.Parse(value)); break;
@@ -59,6 +77,15 @@ public static class Host
             default: throw new ArgumentException("Unknown step: " + step);
         }
         Repaint();
+    }
+
+    /// <summary>An asset by its path ("Assets/..."), else a scene object by its path from a root ("Root/Child").</summary>
+    public static UnityEngine.Object Find(string path)
+    {
+        if (path.StartsWith("Assets")) return AssetDatabase.LoadAssetAtPath<UnityEngine.Object>(path);
+        var names = path.Split('/', 2);
+        var root = GameObject.SceneRoots.First(x => x.name == names[0]).transform;
+        return (names.Length == 1 ? root : root.Find(names[1])).gameObject;
     }
 
     public static void RunMenu(string path)
@@ -74,6 +101,7 @@ public static class Host
         for (var i = 0; i < 3; i++)
         {
             foreach (var window in EditorWindow.OpenWindows.ToList()) window.DoGUI();
+            foreach (var inspector in Inspectors) inspector.DoInspectorGUI();
             if (!GUIRecorder.HasPendingInput) break;
         }
         EditorApplication.Tick();
@@ -86,5 +114,14 @@ public static class Host
             Console.WriteLine("== Window: " + window.titleContent.text);
             window.DoGUI().ForEach(Console.WriteLine);
         }
+        foreach (var inspector in Inspectors) inspector.DoInspectorGUI().ForEach(Console.WriteLine);
+        Console.WriteLine("== Scene");
+        foreach (var root in GameObject.SceneRoots) PrintObject(root.transform, "");
+    }
+
+    static void PrintObject(Transform transform, string indent)
+    {
+        Console.WriteLine(indent + transform.name + " [" + string.Join(", ", transform.gameObject.GetComponents<Component>().Skip(1).Select(x => x.GetType().Name)) + "]");
+        foreach (Transform child in transform) PrintObject(child, indent + "  ");
     }
 }

@@ -22,10 +22,18 @@ namespace UnityEditor
 
     public static class PlayerSettings
     {
-        static readonly Dictionary<BuildTargetGroup, ApiCompatibilityLevel> _levels = new Dictionary<BuildTargetGroup, ApiCompatibilityLevel>();
+        // Kept in the project's ProjectSettings/ProjectSettings.asset as "apiCompatibilityLevel.<group>: <level>" lines.
+        static string SettingsFile => Path.Combine(Directory.GetCurrentDirectory(), "ProjectSettings/ProjectSettings.asset");
+        static Dictionary<string, string> Settings => File.Exists(SettingsFile) ? File.ReadAllLines(SettingsFile).Select(x => x.Split(": ", 2)).ToDictionary(x => x[0], x => x[1]) : new Dictionary<string, string>();
         public static string bundleIdentifier { get; set; } = "com.Company.ProductName";
-        public static ApiCompatibilityLevel GetApiCompatibilityLevel(BuildTargetGroup group) => _levels.TryGetValue(group, out var level) ? level : ApiCompatibilityLevel.NET_Standard_2_0;
-        public static void SetApiCompatibilityLevel(BuildTargetGroup group, ApiCompatibilityLevel level) => _levels[group] = level;
+        public static ApiCompatibilityLevel GetApiCompatibilityLevel(BuildTargetGroup group) => Settings.TryGetValue("apiCompatibilityLevel." + group, out var level) ? Enum.Parse<ApiCompatibilityLevel>(level) : ApiCompatibilityLevel.NET_Standard_2_0;
+
+        public static void SetApiCompatibilityLevel(BuildTargetGroup group, ApiCompatibilityLevel level)
+        {
+            var settings = Settings;
+            settings["apiCompatibilityLevel." + group] = level.ToString();
+            File.WriteAllLines(SettingsFile, settings.Select(x => x.Key + ": " + x.Value));
+        }
         public static void SetUseDefaultGraphicsAPIs(BuildTarget target, bool useDefault) { }
         public static void SetGraphicsAPIs(BuildTarget target, UnityEngine.Rendering.GraphicsDeviceType[] apis) { }
     }
@@ -102,7 +110,7 @@ namespace UnityEditor.PackageManager
     public class PackageInfo { public string name { get; internal set; } public string version { get; internal set; } public string packageId => name + "@" + version; }
     public class PackageCollection : List<PackageInfo> { }
 
-    /// <summary>Works over the project's Packages/manifest.json "dependencies"; each request completes at once.</summary>
+    /// <summary>Works over the project's Packages/manifest.json "dependencies"; each request completes on the next editor tick.</summary>
     public static class Client
     {
         static string ManifestFile => Path.Combine(Directory.GetCurrentDirectory(), "Packages/manifest.json");
@@ -145,7 +153,8 @@ namespace UnityEditor.PackageManager.Requests
 {
     public class Request
     {
-        public bool IsCompleted => true;
+        readonly int _tick = EditorApplication.Ticks;
+        public bool IsCompleted => EditorApplication.Ticks > _tick;
         public StatusCode Status { get; protected set; } = StatusCode.Success;
         public Error Error { get; protected set; }
     }

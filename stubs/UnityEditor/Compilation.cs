@@ -46,8 +46,8 @@ namespace UnityEditor.Compilation
             return result.ToArray();
         }
 
-        /// <summary>Compiles the player assemblies, referenced ones first, into outputDirectory; returns the errors.</summary>
-        internal static List<string> Compile(string outputDirectory)
+        /// <summary>Compiles the player assemblies, referenced ones first, into outputDirectory; returns the errors. The editor's own load defines UNITY_EDITOR.</summary>
+        internal static List<string> Compile(string outputDirectory, bool forEditor = false)
         {
             Directory.CreateDirectory(outputDirectory);
             var errors = new List<string>();
@@ -61,7 +61,7 @@ namespace UnityEditor.Compilation
                 var next = assemblies.FirstOrDefault(a => a.assemblyReferences.All(r => done.Contains(r.name))) ?? assemblies[0];
                 assemblies.Remove(next);
                 var path = Path.Combine(outputDirectory, next.name + ".dll");
-                var compilation = CSharpCompilation.Create(next.name, next.sourceFiles.Select(f => CSharpSyntaxTree.ParseText(File.ReadAllText(f), path: f)),
+                var compilation = CSharpCompilation.Create(next.name, next.sourceFiles.Select(f => CSharpSyntaxTree.ParseText(File.ReadAllText(f), new CSharpParseOptions(preprocessorSymbols: forEditor ? new[] { "UNITY_EDITOR" } : null), f)),
                     platform.Concat(next.assemblyReferences.Select(r => MetadataReference.CreateFromFile(Path.Combine(outputDirectory, r.name + ".dll")))),
                     new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary, nullableContextOptions: NullableContextOptions.Disable));
                 var emitted = compilation.Emit(path);
@@ -96,7 +96,7 @@ namespace UnityEditor.Scripting.ScriptCompilation
         public static CompileStatus CompileScripts(EditorScriptCompilationOptions options, BuildTargetGroup targetGroup, BuildTarget target)
         {
             var directory = Path.Combine(Directory.GetCurrentDirectory(), Compilation.CompilationPipeline.OutputDirectory);
-            _status = Compilation.CompilationPipeline.Compile(directory).Count == 0 ? CompileStatus.CompilationComplete : CompileStatus.CompilationFailed;
+            _status = Compilation.CompilationPipeline.Compile(directory, (options & EditorScriptCompilationOptions.BuildingForEditor) != 0).Count == 0 ? CompileStatus.CompilationComplete : CompileStatus.CompilationFailed;
             return CompileStatus.Compiling;
         }
 

@@ -8,6 +8,7 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Host")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
 
 namespace UnityEditor
 {
@@ -139,10 +140,12 @@ namespace UnityEditor
         public static CallbackFunction update;
         public static CallbackFunction delayCall;
         public static bool isCompiling => false;
+        internal static int Ticks;
 
         /// <summary>One editor tick: runs the delayed calls, then the update callbacks.</summary>
         public static void Tick()
         {
+            Ticks++;
             var calls = delayCall;
             delayCall = null;
             calls?.Invoke();
