@@ -91,8 +91,9 @@ public static class Host
     public static void RunMenu(string path)
     {
         if (!Menu.TryGetValue(path, out var entry) || entry.command == null) throw new ArgumentException("No menu item: " + path);
-        if (entry.validator != null && !(bool)entry.validator.Invoke(null, null)) { UnityEngine.Debug.Log("Menu item disabled: " + path); return; }
-        entry.command.Invoke(null, entry.command.GetParameters().Length == 0 ? null : new object[] { new MenuCommand() });
+        object[] Arguments(MethodInfo method) => method.GetParameters().Length == 0 ? null : new object[] { new MenuCommand() };
+        if (entry.validator != null && !(bool)entry.validator.Invoke(null, Arguments(entry.validator))) { UnityEngine.Debug.Log("Menu item disabled: " + path); return; }
+        entry.command.Invoke(null, Arguments(entry.command));
     }
 
     /// <summary>Passes OnGUI to every open window until the host's input is used up (at most a few passes).</summary>
