@@ -31,10 +31,12 @@ public static class Host
     public static void Open(string projectFolder)
     {
         Directory.SetCurrentDirectory(Path.GetFullPath(projectFolder));
-        AppDomain.CurrentDomain.AssemblyResolve += (_, e) => new AssemblyName(e.Name).Name == "UnityEditor.dll" ? typeof(Editor).Assembly : null;
+        // As in the editor, "UnityEditor.dll" names the editor assembly, and scripts find the project's loaded script assemblies.
+        AppDomain.CurrentDomain.AssemblyResolve += (_, e) => new AssemblyName(e.Name).Name == "UnityEditor.dll" ? typeof(Editor).Assembly
+            : AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(x => x.GetName().Name == new AssemblyName(e.Name).Name);
         var output = Path.Combine(Directory.GetCurrentDirectory(), "Library/ScriptAssemblies");
         foreach (var error in CompilationPipeline.Compile(output, true)) UnityEngine.Debug.LogError(error);
-        foreach (var assembly in CompilationPipeline.GetAssemblies(AssembliesType.Player).Where(x => File.Exists(x.outputPath))) System.Reflection.Assembly.Load(File.ReadAllBytes(assembly.outputPath));
+        foreach (var assembly in CompilationPipeline.GetAssemblies(AssembliesType.Editor).Where(x => File.Exists(x.outputPath))) System.Reflection.Assembly.Load(File.ReadAllBytes(assembly.outputPath));
         var editorAssemblies = new[] { typeof(Dorteria.ModTools.Editor.ModBuilderWindow).Assembly, typeof(Dorteria.SimplePlanes.ModTools.Editor.MenuItems).Assembly };
         foreach (var type in editorAssemblies.SelectMany(x => x.GetTypes()).Where(x => x.IsDefined(typeof(InitializeOnLoadAttribute))))
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
@@ -49,7 +51,7 @@ public static class Host
 
     /// <summary>
     /// Runs one step: menu=Path, place=Prefab asset path, select=Object[,Object...] (scene path or asset path),
-    /// inspect=Object, type=Label=Value, click=Text, answer=true|false, file=Path, exec=Class.Method, tick.
+    /// inspect=Object, type=Label=Value, click=Text, answer=true|false, file=Path, exec=Class.Method, modules=Target[,Target...], tick.
     /// </summary>
     public static void Run(string step)
     {
@@ -74,6 +76,7 @@ public static class Host
             case "answer": EditorUtility.DialogAnswers.Enqueue(bool.Parse(value)); break;
             case "file": EditorUtility.FilePanelAnswers.Enqueue(Path.GetFullPath(value)); break;
             case "tick": EditorApplication.Tick(); break;
+            case "modules": UnityEditor.Modules.ModuleManager.Installed = new HashSet<string>(value.Split(',')); break;
             default: throw new ArgumentException("Unknown step: " + step);
         }
         Repaint();

@@ -90,7 +90,9 @@ namespace UnityEditor.Modules
     /// <summary>The editor's platform modules: the stand-in has the standalone and Android ones.</summary>
     internal static class ModuleManager
     {
-        internal static bool IsPlatformSupportLoaded(string target) => target == "WindowsStandalone" || target == "OSXStandalone" || target == "LinuxStandalone" || target == "Android";
+        /// <summary>The platform modules the start is told are installed (its "modules=" step); all by default.</summary>
+        internal static HashSet<string> Installed = new HashSet<string> { "WindowsStandalone", "OSXStandalone", "LinuxStandalone", "Android" };
+        internal static bool IsPlatformSupportLoaded(string target) => Installed.Contains(target);
 
         internal static string GetTargetStringFromBuildTarget(BuildTarget target) => target switch
         {

@@ -43,16 +43,22 @@ namespace UnityEditor.Compilation
                     : definitions.Where(d => (string)d.json["name"] == assembly.name).SelectMany(d => d.json["references"]?.AsArray().Select(x => (string)x) ?? Enumerable.Empty<string>());
                 assembly.assemblyReferences = result.Where(x => references.Contains(x.name)).ToArray();
             }
+            var editorSources = Directory.GetFiles(assets, "*.cs", SearchOption.AllDirectories).Where(f => IsEditor(Path.GetRelativePath(assets, f))).ToArray();
+            if (assembliesType == AssembliesType.Editor && editorSources.Length > 0)
+                result.Add(new Assembly { name = "Assembly-CSharp-Editor", outputPath = Path.Combine(output, "Assembly-CSharp-Editor.dll"), sourceFiles = editorSources, assemblyReferences = result.ToArray() });
             return result.ToArray();
         }
 
-        /// <summary>Compiles the player assemblies, referenced ones first, into outputDirectory; returns the errors. The editor's own load defines UNITY_EDITOR.</summary>
+        /// <summary>
+        /// Compiles the player assemblies, referenced ones first, into outputDirectory; returns the errors.
+        /// For the editor it defines UNITY_EDITOR and adds the Editor folders' scripts as Assembly-CSharp-Editor.
+        /// </summary>
         internal static List<string> Compile(string outputDirectory, bool forEditor = false)
         {
             Directory.CreateDirectory(outputDirectory);
             var errors = new List<string>();
             var done = new HashSet<string>();
-            var assemblies = GetAssemblies(AssembliesType.Player).ToList();
+            var assemblies = GetAssemblies(forEditor ? AssembliesType.Editor : AssembliesType.Player).ToList();
             var platform = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator).Select(x => MetadataReference.CreateFromFile(x)).ToList();
             platform.Add(MetadataReference.CreateFromFile(typeof(UnityEngine.Object).Assembly.Location));
             platform.AddRange(AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic && x.GetName().Name.StartsWith("Dorteria.") && !x.GetName().Name.EndsWith(".Editor")).Select(x => MetadataReference.CreateFromFile(x.Location)));
@@ -62,7 +68,7 @@ namespace UnityEditor.Compilation
                 assemblies.Remove(next);
                 var path = Path.Combine(outputDirectory, next.name + ".dll");
                 var compilation = CSharpCompilation.Create(next.name, next.sourceFiles.Select(f => CSharpSyntaxTree.ParseText(File.ReadAllText(f), new CSharpParseOptions(preprocessorSymbols: forEditor ? new[] { "UNITY_EDITOR" } : null), f)),
-                    platform.Concat(next.assemblyReferences.Select(r => MetadataReference.CreateFromFile(Path.Combine(outputDirectory, r.name + ".dll")))),
+                    platform.Concat(next.assemblyReferences.Where(r => done.Contains(r.name)).Select(r => MetadataReference.CreateFromFile(Path.Combine(outputDirectory, r.name + ".dll")))),
                     new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary, nullableContextOptions: NullableContextOptions.Disable));
                 var emitted = compilation.Emit(path);
                 var messages = emitted.Diagnostics.Where(d => d.Severity >= DiagnosticSeverity.Warning).Select(d => new CompilerMessage
