@@ -15,8 +15,12 @@ public static class Host
     /// <summary>Menu items by path: the command and its validator, if any.</summary>
     public static readonly Dictionary<string, (MethodInfo command, MethodInfo validator)> Menu = new Dictionary<string, (MethodInfo, MethodInfo)>();
 
-    /// <summary>The inspectors shown by the last "inspect" step, drawn after each step like the windows.</summary>
-    public static readonly List<Editor> Inspectors = new List<Editor>();
+    /// <summary>The object shown by the last "inspect" step; its components' inspectors are drawn after each step like the windows.</summary>
+    static GameObject _inspected;
+    static readonly Dictionary<Component, Editor> _inspectors = new Dictionary<Component, Editor>();
+
+    public static List<Editor> Inspectors => _inspected == null ? new List<Editor>()
+        : _inspected.GetComponents<Component>().Where(x => !(x is Transform)).Select(x => _inspectors.TryGetValue(x, out var editor) ? editor : _inspectors[x] = Editor.CreateEditor(x)).ToList();
 
     public static int Main(string[] args)
     {
@@ -51,7 +55,7 @@ public static class Host
 
     /// <summary>
     /// Runs one step: menu=Path, place=Prefab asset path, select=Object[,Object...] (scene path or asset path),
-    /// inspect=Object, type=Label=Value, click=Text, answer=true|false, file=Path, exec=Class.Method, modules=Target[,Target...], tick.
+    /// inspect=Object (empty: none), type=Label=Value, click=Text, answer=true|false, file=Path, exec=Class.Method, modules=Target[,Target...], tick.
     /// </summary>
     public static void Run(string step)
     {
@@ -62,10 +66,7 @@ public static class Host
             case "menu": RunMenu(value); break;
             case "place": PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>(value)); break;
             case "select": Selection.objects = value.Split(',').Select(Find).ToArray(); break;
-            case "inspect":
-                Inspectors.Clear();
-                Inspectors.AddRange(((GameObject)Find(value)).GetComponents<Component>().Where(x => !(x is Transform)).Select(x => Editor.CreateEditor(x)));
-                break;
+            case "inspect": _inspected = value.Length == 0 ? null : (GameObject)Find(value); break;
             case "exec":
                 var dot = value.LastIndexOf('.');
                 AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetType(value.Substring(0, dot))).First(x => x != null)
@@ -104,8 +105,9 @@ public static class Host
     {
         for (var i = 0; i < 3; i++)
         {
-            foreach (var window in EditorWindow.OpenWindows.ToList()) window.DoGUI();
-            foreach (var inspector in Inspectors) inspector.DoInspectorGUI();
+            // As in the editor, an exception in a GUI pass is logged and the next pass goes on.
+            foreach (var window in EditorWindow.OpenWindows.ToList()) try { window.DoGUI(); } catch (Exception e) { UnityEngine.Debug.LogException(e); }
+            foreach (var inspector in Inspectors) try { inspector.DoInspectorGUI(); } catch (Exception e) { UnityEngine.Debug.LogException(e); }
             if (!GUIRecorder.HasPendingInput) break;
         }
         EditorApplication.Tick();

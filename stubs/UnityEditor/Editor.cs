@@ -44,8 +44,13 @@ namespace UnityEditor
     public class MonoScript : TextAsset
     {
         internal MonoScript(string text) : base(text) { }
-        /// <summary>The class named like the script file, from the loaded assemblies.</summary>
-        public Type GetClass() => AppDomain.CurrentDomain.GetAssemblies().Reverse().SelectMany(TypesOf).FirstOrDefault(t => t.Name == name && typeof(Object).IsAssignableFrom(t));
+        /// <summary>The class named like the script file, from the project's script assemblies (the first loaded of each name).</summary>
+        public Type GetClass()
+        {
+            var names = Compilation.CompilationPipeline.GetAssemblies(Compilation.AssembliesType.Editor).Select(x => x.name).ToList();
+            return AppDomain.CurrentDomain.GetAssemblies().Where(x => names.Contains(x.GetName().Name)).GroupBy(x => x.GetName().Name).Select(x => x.First())
+                .SelectMany(TypesOf).FirstOrDefault(t => t.Name == name);
+        }
         internal static IEnumerable<Type> TypesOf(Assembly assembly) { try { return assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } }
     }
 

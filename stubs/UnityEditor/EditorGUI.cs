@@ -73,14 +73,23 @@ namespace UnityEditor
         public static void EndProperty() { }
         public static Rect PrefixLabel(Rect totalPosition, GUIContent label) { GUIRecorder.Label(label.text); return totalPosition; }
 
+        static readonly System.Collections.Generic.HashSet<string> _inDrawer = new System.Collections.Generic.HashSet<string>();
+
         public static bool PropertyField(Rect position, SerializedProperty property, GUIContent label) => PropertyField(position, property, label, false);
 
         /// <summary>Draws a property: through its [CustomPropertyDrawer] if one exists, else by its type.</summary>
         public static bool PropertyField(Rect position, SerializedProperty property, GUIContent label, bool includeChildren)
         {
             var text = label == null ? property.displayName : label.text;
-            var drawer = property.Drawer;
-            if (drawer != null) { drawer.OnGUI(position, property, label ?? new GUIContent(property.displayName)); return false; }
+            // A drawer that draws its own property again gets the default drawing, as in Unity.
+            var drawer = _inDrawer.Contains(property.propertyPath) ? null : property.Drawer;
+            if (drawer != null)
+            {
+                _inDrawer.Add(property.propertyPath);
+                try { drawer.OnGUI(position, property, label ?? new GUIContent(property.displayName)); }
+                finally { _inDrawer.Remove(property.propertyPath); }
+                return false;
+            }
             var type = property.ValueType;
             if (typeof(Object).IsAssignableFrom(type))
             {

@@ -16,17 +16,41 @@ namespace UnityEditor
     public class SerializedObject
     {
         public SerializedObject(Object obj) { targetObject = obj; }
-        public Object targetObject { get; }
+        public Object targetObject { get; private set; }
         public void Update() { }
+
+        /// <summary>The "m_Script" property: the script asset of a MonoBehaviour target's class.</summary>
+        MonoScript _script;
 
         public bool ApplyModifiedProperties()
         {
             (targetObject as IFileAsset)?.Save();
+            var newType = _script?.GetClass();
+            if (targetObject is MonoBehaviour old && newType != null && newType != old.GetType())
+            {
+                // A new script swaps the component for one of the script's class in its place, keeping the fields both classes share.
+                var components = old.gameObject.Components;
+                var replacement = old.gameObject.AddComponent(newType);
+                components.Remove(replacement);
+                components.Insert(components.IndexOf(old), replacement);
+                foreach (var field in UnityEngine.Serialization.SerializedFields(newType))
+                {
+                    var oldField = UnityEngine.Serialization.SerializedFields(old.GetType()).FirstOrDefault(x => x.Name == field.Name);
+                    if (oldField != null && field.FieldType.IsAssignableFrom(oldField.FieldType)) field.SetValue(replacement, oldField.GetValue(old));
+                }
+                Object.DestroyImmediate(old);
+                targetObject = replacement;
+            }
             return true;
         }
 
         public SerializedProperty FindProperty(string propertyPath)
         {
+            if (propertyPath == "m_Script" && targetObject is MonoBehaviour)
+            {
+                _script ??= AssetDatabase.ScriptOf(targetObject.GetType());
+                return new SerializedProperty(this, () => this, typeof(SerializedObject).GetField(nameof(_script), BindingFlags.Instance | BindingFlags.NonPublic), -1, propertyPath);
+            }
             var field = UnityEngine.Serialization.SerializedFields(targetObject.GetType()).FirstOrDefault(x => x.Name == propertyPath);
             return field == null ? null : new SerializedProperty(this, () => targetObject, field, -1, field.Name);
         }
@@ -84,7 +108,8 @@ namespace UnityEditor
         {
             get
             {
-                var attributeTypes = _index < 0 ? _field.GetCustomAttributes<PropertyAttribute>().Select(x => x.GetType()) : Enumerable.Empty<Type>();
+                // As in Unity, an attribute's drawer on a list field draws each element.
+                var attributeTypes = !isArray ? _field.GetCustomAttributes<PropertyAttribute>().Select(x => x.GetType()) : Enumerable.Empty<Type>();
                 var drawerType = DrawerTypes.Value.FirstOrDefault(t => t.GetCustomAttributes<CustomPropertyDrawer>().Any(a => a.Type == ValueType || attributeTypes.Contains(a.Type)));
                 return drawerType == null ? null : (PropertyDrawer)Activator.CreateInstance(drawerType);
             }
@@ -96,7 +121,7 @@ namespace UnityEditor
         {
             var list = (IList)Value;
             var itemType = ValueType == _field.FieldType ? (_field.FieldType.IsArray ? _field.FieldType.GetElementType() : _field.FieldType.GetGenericArguments()[0]) : ValueType;
-            var item = itemType == typeof(string) ? string.Empty : itemType.IsValueType ? Activator.CreateInstance(itemType) : null;
+            var item = itemType == typeof(string) ? string.Empty : itemType.IsValueType || (itemType.IsSerializable && !typeof(Object).IsAssignableFrom(itemType)) ? Activator.CreateInstance(itemType, true) : null;
             if (list is Array array)
             {
                 var items = array.Cast<object>().ToList();

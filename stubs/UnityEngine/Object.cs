@@ -179,6 +179,12 @@ namespace UnityEngine
             var component = (Component)Activator.CreateInstance(type, true);
             component._gameObject = this;
             component.name = name;
+            // As in Unity, serialized fields of serializable classes and arrays are never null.
+            foreach (var field in Serialization.SerializedFields(type).Where(f => f.GetValue(component) == null && !typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(string)))
+            {
+                if (field.FieldType.IsArray) field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
+                else if (field.FieldType.IsSerializable && !field.FieldType.IsAbstract) field.SetValue(component, Activator.CreateInstance(field.FieldType, true));
+            }
             Components.Add(component);
             return component;
         }

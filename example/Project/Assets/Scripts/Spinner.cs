@@ -4,4 +4,8 @@ using UnityEngine;
 public class Spinner : MonoBehaviour
 {
     public float Speed = 10;
+
+    /// <summary>Shown in the inspector without its label.</summary>
+    [Dorteria.ModTools.Attributes.HideInspectorLabel]
+    public string Caption = "Spins the part";
 }

@@ -1,0 +1,5 @@
+#if UNITY_EDITOR
+public sealed class FlapModifier : Dorteria.SimplePlanes.ModTools.Parts.PartModifierScript<Flap>
+{
+}
+#endif

@@ -1,0 +1,5 @@
+#if UNITY_EDITOR
+public sealed class ThrusterModifier : Dorteria.SimplePlanes.ModTools.Parts.PartModifierScript<Thruster>
+{
+}
+#endif
