@@ -3,11 +3,26 @@ using System.IO.Compression;
 using System.Xml.Linq;
 using Mono.Cecil;
 using System.Linq;
+using System.Collections.Generic;
 using UnityEditor;
+using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 public class ModBuilderWindowTests
 {
+    internal static List<string> WindowGUI() => EditorWindow.OpenWindows.Single(x => x is Dorteria.ModTools.Editor.ModBuilderWindow).DoGUI();
+
+    internal static XElement Manifest() => XDocument.Load(TestProject.PathOf("Assets/_ModAssets_/ModManifest.xml")).Root.Element("Mod");
+
+    /// <summary>The "X" button drawn before the label of a listed entry.</summary>
+    internal static string RemoveButtonOf(string listLabel, string entry)
+    {
+        var lines = WindowGUI();
+        var index = lines.FindIndex(lines.FindIndex(x => x.Contains("[Foldout] " + listLabel)), x => x.Trim() == "[Label] " + entry);
+        return lines.Take(index).Last(x => x.Contains("[Button] X")).Trim().Substring("[Button] ".Length);
+    }
+
     static readonly string Project = TestProject.Folder;
 
     [Fact]
@@ -21,14 +36,17 @@ public class ModBuilderWindowTests
     static string Title;
     static System.Collections.Generic.List<string> FirstGUI;
 
-    static readonly object Started = StartMod();
+    internal static readonly object Started = StartMod();
 
     public ModBuilderWindowTests()
     {
         Assert.NotNull(Started);
+        TestProject.Run("inspect=");
+        GameObject.SceneRoots.Clear();
+        Selection.objects = new Object[0];
     }
 
-    static object StartMod()
+    internal static object StartMod()
     {
         Assert.NotNull(Project);
         Host.RunMenu("SimplePlanes/Mod Builder Window");
@@ -95,5 +113,84 @@ public class ModBuilderWindowTests
                 Assert.Equal("MyMod-Example.Scripts", assembly.Name.Name);
             }
         }
+    }
+
+    [Fact]
+    public void SaveSelectedSceneObjectsSavesListsAndRemovesThem()
+    {
+        TestProject.Run("menu=SimplePlanes/Game Objects/Map Start Location", "click=Save Selected Scene Objects");
+
+        Assert.True(File.Exists(TestProject.PathOf("Assets/_ModAssets_/MapStartLocation.prefab")));
+        Assert.Contains(Manifest().Element("GameObjects").Elements(), x => (string)x.Attribute("path") == "Assets/_ModAssets_/MapStartLocation.prefab");
+
+        TestProject.Run("click=" + RemoveButtonOf("Game Objects", "MapStartLocation"));
+        Assert.DoesNotContain(Manifest().Element("GameObjects").Elements(), x => (string)x.Attribute("name") == "MapStartLocation");
+        Assert.DoesNotContain("[Label] MapStartLocation", WindowGUI().Select(x => x.Trim()));
+    }
+
+    [Fact]
+    public void SaveSelectedSceneObjectsRefusesEmptySelectionDuplicatesAndUnwantedOverwrites()
+    {
+        Assert.Contains("[Button] Save Selected Scene Objects (disabled)", WindowGUI());
+
+        TestProject.Run("menu=SimplePlanes/Game Objects/Persistent Object", "menu=SimplePlanes/Game Objects/Persistent Object");
+        Selection.objects = GameObject.SceneRoots.ToArray();
+        Assert.Contains("Dialog 'Duplicate Object Names'", TestProject.Run("click=Save Selected Scene Objects"));
+        Assert.False(File.Exists(TestProject.PathOf("Assets/_ModAssets_/Persistent Object.prefab")));
+
+        Selection.activeObject = GameObject.SceneRoots[0];
+        TestProject.Run("click=Save Selected Scene Objects");
+        var saved = File.GetLastWriteTimeUtc(TestProject.PathOf("Assets/_ModAssets_/Persistent Object.prefab"));
+        Assert.Contains("Dialog 'Overwrite Existing Objects?'", TestProject.Run("answer=false", "click=Save Selected Scene Objects"));
+        Assert.Equal(saved, File.GetLastWriteTimeUtc(TestProject.PathOf("Assets/_ModAssets_/Persistent Object.prefab")));
+    }
+
+    [Fact]
+    public void SaveSelectedAssetsListsAssetsAndStoresAssembliesButNotIgnoredOnes()
+    {
+        Directory.CreateDirectory(TestProject.PathOf("Assets/Plugins"));
+        File.WriteAllText(TestProject.PathOf("Assets/Plugins/Notes.txt"), "notes");
+        File.Copy(typeof(AssemblyDefinition).Assembly.Location, TestProject.PathOf("Assets/Plugins/Mono.Cecil.dll"), true);
+        File.Copy(typeof(Dorteria.SimplePlanes.ModTools.ISimplePlanesModServiceProvider).Assembly.Location, TestProject.PathOf("Assets/Plugins/Dorteria.ModTools.dll"), true);
+        TestProject.Run("select=Assets/Plugins/Notes.txt,Assets/Plugins/Mono.Cecil.dll,Assets/Plugins/Dorteria.ModTools.dll", "click=Save Selected Assets");
+
+        Assert.Contains(Manifest().Element("Assets").Elements(), x => (string)x.Attribute("path") == "Assets/Plugins/Notes.txt");
+        var bytes = File.ReadAllBytes(TestProject.PathOf("Assets/_ModAssets_/Mono.Cecil.dll.bytes"));
+        Assert.Equal(File.ReadAllBytes(TestProject.PathOf("Assets/Plugins/Mono.Cecil.dll")), bytes.Skip(132));
+        Assert.False(File.Exists(TestProject.PathOf("Assets/_ModAssets_/Dorteria.ModTools.dll.bytes")));
+    }
+
+    [Fact]
+    public void SaveModSteamChecksTheWorkshopInfoAndWritesTheSideFiles()
+    {
+        var target = TestProject.PathOf("out/Steam/MyMod.spmod");
+        Directory.CreateDirectory(Path.GetDirectoryName(target));
+        Assert.Contains("Dialog 'Invalid Steam Workshop Title'", TestProject.Run("click=Save Mod - Steam Workshop"));
+
+        TestProject.Run("type=Steam Workshop Info=open", "type=Title=My Mod", "type=Preview Image=Assets/SteamWorkshop/ModPreview.png", "type=Description=A mod.",
+            "file=" + target, "click=Save Mod - Steam Workshop");
+
+        Assert.True(File.Exists(target));
+        Assert.Equal((string)XDocument.Load(TestProject.PathOf("Assets/_ModAssets_/ModManifest.xml")).Root.Attribute("buildID"), File.ReadAllText(target + ".SteamWorkshop"));
+        Assert.Equal(File.ReadAllBytes(TestProject.PathOf("Assets/SteamWorkshop/ModPreview.png")), File.ReadAllBytes(target + ".PreviewImage"));
+        Assert.Equal("My Mod", (string)Manifest().Element("Steam").Attribute("title"));
+    }
+
+    [Fact]
+    public void ResetAllClearsTheModOnlyWhenAcceptedAndAnEmptyNameIsThenRefused()
+    {
+        TestProject.Run("answer=false", "click=Reset All");
+        Assert.True(File.Exists(TestProject.PathOf("Assets/_ModAssets_/ModManifest.xml")));
+
+        TestProject.Run("click=Reset All");
+        Assert.False(File.Exists(TestProject.PathOf("Assets/_ModAssets_/ModManifest.xml")));
+        Assert.False(File.Exists(TestProject.PathOf("Assets/_ModAssets_/MyMod-Example.Scripts.dll.bytes")));
+        Assert.Contains("[Button] Start Creating Mod", WindowGUI());
+
+        Assert.Contains("Dialog 'Invalid Mod Name'", TestProject.Run("type=Mod Name= ", "type=Mod Author=Me", "click=Start Creating Mod"));
+        Assert.False(File.Exists(TestProject.PathOf("Assets/_ModAssets_/ModManifest.xml")));
+
+        TestProject.Run("type=Mod Name=My Mod", "click=Start Creating Mod");
+        Assert.True(File.Exists(TestProject.PathOf("Assets/_ModAssets_/MyMod-Example.Scripts.dll.bytes")));
     }
 }

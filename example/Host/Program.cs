@@ -118,7 +118,7 @@ public static class Host
         foreach (var window in EditorWindow.OpenWindows.ToList())
         {
             Console.WriteLine("== Window: " + window.titleContent.text);
-            window.DoGUI().ForEach(Console.WriteLine);
+            try { window.DoGUI().ForEach(Console.WriteLine); } catch (Exception e) { UnityEngine.Debug.LogException(e); }
         }
         foreach (var inspector in Inspectors) inspector.DoInspectorGUI().ForEach(Console.WriteLine);
         Console.WriteLine("== Scene");

@@ -179,10 +179,11 @@ namespace UnityEngine
             var component = (Component)Activator.CreateInstance(type, true);
             component._gameObject = this;
             component.name = name;
-            // As in Unity, serialized fields of serializable classes and arrays are never null.
-            foreach (var field in Serialization.SerializedFields(type).Where(f => f.GetValue(component) == null && !typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(string)))
+            // As in Unity, serialized strings, arrays and fields of serializable classes are never null.
+            foreach (var field in Serialization.SerializedFields(type).Where(f => f.GetValue(component) == null && !typeof(Object).IsAssignableFrom(f.FieldType)))
             {
-                if (field.FieldType.IsArray) field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
+                if (field.FieldType == typeof(string)) field.SetValue(component, string.Empty);
+                else if (field.FieldType.IsArray) field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
                 else if (field.FieldType.IsSerializable && !field.FieldType.IsAbstract) field.SetValue(component, Activator.CreateInstance(field.FieldType, true));
             }
             Components.Add(component);
