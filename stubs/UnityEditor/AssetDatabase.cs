@@ -137,7 +137,10 @@ namespace UnityEditor
         {
             path = AssetDatabase.Normalize(path);
             Directory.CreateDirectory(Path.GetDirectoryName(AssetDatabase.Full(path)));
-            File.WriteAllText(AssetDatabase.Full(path), UnityEngine.Serialization.Write(go).ToString());
+            // An instance saved over its own prefab is that prefab, not a link to it.
+            var element = UnityEngine.Serialization.Write(go);
+            element.DescendantsAndSelf().Attributes("prefab").Where(x => AssetDatabase.Normalize(x.Value) == path).Remove();
+            File.WriteAllText(AssetDatabase.Full(path), element.ToString());
             AssetDatabase.Loaded.Remove(path);
             return (GameObject)AssetDatabase.LoadAssetAtPath(path, typeof(GameObject));
         }
