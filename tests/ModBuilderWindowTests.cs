@@ -134,15 +134,16 @@ public class ModBuilderWindowTests
         Assert.Contains("[Button] Save Selected Scene Objects (disabled)", WindowGUI());
 
         TestProject.Run("menu=SimplePlanes/Game Objects/Persistent Object", "menu=SimplePlanes/Game Objects/Persistent Object");
+        GameObject.SceneRoots.ForEach(x => x.name = "Twin");
         Selection.objects = GameObject.SceneRoots.ToArray();
         Assert.Contains("Dialog 'Duplicate Object Names'", TestProject.Run("click=Save Selected Scene Objects"));
-        Assert.False(File.Exists(TestProject.PathOf("Assets/_ModAssets_/Persistent Object.prefab")));
+        Assert.False(File.Exists(TestProject.PathOf("Assets/_ModAssets_/Twin.prefab")));
 
         Selection.activeObject = GameObject.SceneRoots[0];
         TestProject.Run("click=Save Selected Scene Objects");
-        var saved = File.GetLastWriteTimeUtc(TestProject.PathOf("Assets/_ModAssets_/Persistent Object.prefab"));
+        var saved = File.GetLastWriteTimeUtc(TestProject.PathOf("Assets/_ModAssets_/Twin.prefab"));
         Assert.Contains("Dialog 'Overwrite Existing Objects?'", TestProject.Run("answer=false", "click=Save Selected Scene Objects"));
-        Assert.Equal(saved, File.GetLastWriteTimeUtc(TestProject.PathOf("Assets/_ModAssets_/Persistent Object.prefab")));
+        Assert.Equal(saved, File.GetLastWriteTimeUtc(TestProject.PathOf("Assets/_ModAssets_/Twin.prefab")));
     }
 
     [Fact]
