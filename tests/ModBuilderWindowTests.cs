@@ -194,4 +194,20 @@ public class ModBuilderWindowTests
         TestProject.Run("type=Mod Name=My Mod", "click=Start Creating Mod");
         Assert.True(File.Exists(TestProject.PathOf("Assets/_ModAssets_/MyMod-Example.Scripts.dll.bytes")));
     }
+
+    [Fact]
+    public void SavedObjectRefersToItsOwnCopyOfALinkedPrefab()
+    {
+        TestProject.Run("menu=SimplePlanes/Game Objects/Map Start Location");
+        var spinner = Selection.activeGameObject.AddComponent(System.Type.GetType("Spinner, Example.Scripts"));
+        spinner.GetType().GetField("Model").SetValue(spinner, AssetDatabase.LoadAssetAtPath<GameObject>("Assets/Prefabs/Wing.prefab"));
+        TestProject.Run("click=Save Selected Scene Objects");
+
+        var saved = XElement.Load(TestProject.PathOf("Assets/_ModAssets_/MapStartLocation.prefab"));
+        var model = saved.Elements("Component").Single(x => (string)x.Attribute("type") == "Spinner").Elements("Field").Single(x => (string)x.Attribute("name") == "Model");
+        Assert.Null(model.Attribute("asset"));
+        var copy = saved.Descendants("GameObject").ElementAt(int.Parse(((string)model.Attribute("ref")).Split(':')[0]) - 1);
+        Assert.Equal("Wing", (string)copy.Attribute("name"));
+        Assert.Equal("__mod-prefabs__", (string)copy.Parent.Attribute("name"));
+    }
 }
