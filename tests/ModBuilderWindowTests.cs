@@ -180,12 +180,17 @@ public class ModBuilderWindowTests
     [Fact]
     public void ResetAllClearsTheModOnlyWhenAcceptedAndAnEmptyNameIsThenRefused()
     {
-        TestProject.Run("answer=false", "click=Reset All");
+        TestProject.Run("menu=SimplePlanes/Game Objects/Map Start Location");
+        Selection.activeGameObject.name = "Resettable";
+        TestProject.Run("click=Save Selected Scene Objects");
+        TestProject.Run("click=" + RemoveButtonOf("Game Objects", "Resettable"), "answer=false", "click=Reset All");
+        Assert.True(File.Exists(TestProject.PathOf("Assets/_ModAssets_/Resettable.prefab")));
         Assert.True(File.Exists(TestProject.PathOf("Assets/_ModAssets_/ModManifest.xml")));
 
         TestProject.Run("click=Reset All");
         Assert.False(File.Exists(TestProject.PathOf("Assets/_ModAssets_/ModManifest.xml")));
         Assert.False(File.Exists(TestProject.PathOf("Assets/_ModAssets_/MyMod-Example.Scripts.dll.bytes")));
+        Assert.Empty(Directory.GetFiles(TestProject.PathOf("Assets/_ModAssets_")));
         Assert.Contains("[Button] Start Creating Mod", WindowGUI());
 
         Assert.Contains("Dialog 'Invalid Mod Name'", TestProject.Run("type=Mod Name= ", "type=Mod Author=Me", "click=Start Creating Mod"));

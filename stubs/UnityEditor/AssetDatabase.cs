@@ -99,6 +99,8 @@ namespace UnityEditor
 
         public static bool DeleteAsset(string path)
         {
+            // Asset paths are not case-sensitive, as in the editor.
+            path = AllPaths().FirstOrDefault(x => string.Equals(x, Normalize(path), StringComparison.OrdinalIgnoreCase)) ?? path;
             var full = Full(path);
             Loaded.Remove(Normalize(path));
             File.Delete(full + ".meta");
