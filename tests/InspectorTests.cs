@@ -10,9 +10,7 @@ public class InspectorTests
     public InspectorTests()
     {
         Assert.NotNull(TestProject.Folder);
-        TestProject.Run("inspect=");
-        GameObject.SceneRoots.Clear();
-        Selection.objects = new UnityEngine.Object[0];
+        TestProject.ClearScene();
     }
 
     static Part NewPart(params string[] steps)

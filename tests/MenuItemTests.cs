@@ -11,8 +11,7 @@ public class MenuItemTests
     public MenuItemTests()
     {
         Assert.NotNull(TestProject.Folder);
-        GameObject.SceneRoots.Clear();
-        Selection.objects = new Object[0];
+        TestProject.ClearScene();
     }
 
     [Fact]

@@ -41,9 +41,7 @@ public class ModBuilderWindowTests
     public ModBuilderWindowTests()
     {
         Assert.NotNull(Started);
-        TestProject.Run("inspect=");
-        GameObject.SceneRoots.Clear();
-        Selection.objects = new Object[0];
+        TestProject.ClearScene();
     }
 
     internal static object StartMod()

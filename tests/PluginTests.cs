@@ -13,9 +13,7 @@ public class PluginTests
     public PluginTests()
     {
         Assert.NotNull(ModBuilderWindowTests.Started);
-        TestProject.Run("inspect=");
-        GameObject.SceneRoots.Clear();
-        Selection.objects = new Object[0];
+        TestProject.ClearScene();
     }
 
     static XElement Section() => ModBuilderWindowTests.Manifest().Element("Sections").Element("SimplePlanesMod");

@@ -43,6 +43,14 @@ static class TestProject
         return output.ToString();
     }
 
+    /// <summary>Opens the project if needed, then empties the scene, the selection and the shown inspectors.</summary>
+    public static void ClearScene()
+    {
+        Run("inspect=");
+        UnityEngine.GameObject.SceneRoots.Clear();
+        UnityEditor.Selection.objects = new UnityEngine.Object[0];
+    }
+
     public static string PathOf(string relativePath) => Path.Combine(Folder, relativePath);
 
     /// <summary>Compiles the project's scripts as the start does and returns the named type.</summary>

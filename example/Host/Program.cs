@@ -105,12 +105,18 @@ public static class Host
     {
         for (var i = 0; i < 3; i++)
         {
-            // As in the editor, an exception in a GUI pass is logged and the next pass goes on.
-            foreach (var window in EditorWindow.OpenWindows.ToList()) try { window.DoGUI(); } catch (Exception e) { UnityEngine.Debug.LogException(e); }
-            foreach (var inspector in Inspectors) try { inspector.DoInspectorGUI(); } catch (Exception e) { UnityEngine.Debug.LogException(e); }
+            foreach (var window in EditorWindow.OpenWindows.ToList()) Draw(window.DoGUI);
+            foreach (var inspector in Inspectors) Draw(inspector.DoInspectorGUI);
             if (!GUIRecorder.HasPendingInput) break;
         }
         EditorApplication.Tick();
+    }
+
+    /// <summary>Runs one GUI pass and returns its lines; as in the editor, an exception in it is logged and the next pass goes on.</summary>
+    static List<string> Draw(Func<List<string>> pass)
+    {
+        try { return pass(); }
+        catch (Exception e) { UnityEngine.Debug.LogException(e); return new List<string>(); }
     }
 
     public static void Print()
@@ -118,9 +124,9 @@ public static class Host
         foreach (var window in EditorWindow.OpenWindows.ToList())
         {
             Console.WriteLine("== Window: " + window.titleContent.text);
-            try { window.DoGUI().ForEach(Console.WriteLine); } catch (Exception e) { UnityEngine.Debug.LogException(e); }
+            Draw(window.DoGUI).ForEach(Console.WriteLine);
         }
-        foreach (var inspector in Inspectors) inspector.DoInspectorGUI().ForEach(Console.WriteLine);
+        foreach (var inspector in Inspectors) Draw(inspector.DoInspectorGUI).ForEach(Console.WriteLine);
         Console.WriteLine("== Scene");
         foreach (var root in GameObject.SceneRoots) PrintObject(root.transform, "");
     }

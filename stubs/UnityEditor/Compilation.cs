@@ -35,7 +35,8 @@ namespace UnityEditor.Compilation
             var definitions = Directory.GetFiles(assets, "*.asmdef", SearchOption.AllDirectories).Select(f => (dir: Path.GetDirectoryName(f), json: JsonNode.Parse(File.ReadAllText(f)))).ToList();
             bool IsEditor(string file) => file.Replace('\\', '/').Split('/').Contains("Editor");
             string Owner(string file) => definitions.Where(d => file.StartsWith(d.dir + Path.DirectorySeparatorChar)).OrderByDescending(d => d.dir.Length).Select(d => (string)d.json["name"]).FirstOrDefault() ?? "Assembly-CSharp";
-            var sources = Directory.GetFiles(assets, "*.cs", SearchOption.AllDirectories).Where(f => !IsEditor(Path.GetRelativePath(assets, f))).GroupBy(Owner).ToDictionary(g => g.Key, g => g.ToArray());
+            var scripts = Directory.GetFiles(assets, "*.cs", SearchOption.AllDirectories).ToLookup(f => IsEditor(Path.GetRelativePath(assets, f)));
+            var sources = scripts[false].GroupBy(Owner).ToDictionary(g => g.Key, g => g.ToArray());
             var result = sources.Keys.Select(n => new Assembly { name = n, outputPath = Path.Combine(output, n + ".dll"), sourceFiles = sources[n] }).ToList();
             foreach (var assembly in result)
             {
@@ -43,9 +44,8 @@ namespace UnityEditor.Compilation
                     : definitions.Where(d => (string)d.json["name"] == assembly.name).SelectMany(d => d.json["references"]?.AsArray().Select(x => (string)x) ?? Enumerable.Empty<string>());
                 assembly.assemblyReferences = result.Where(x => references.Contains(x.name)).ToArray();
             }
-            var editorSources = Directory.GetFiles(assets, "*.cs", SearchOption.AllDirectories).Where(f => IsEditor(Path.GetRelativePath(assets, f))).ToArray();
-            if (assembliesType == AssembliesType.Editor && editorSources.Length > 0)
-                result.Add(new Assembly { name = "Assembly-CSharp-Editor", outputPath = Path.Combine(output, "Assembly-CSharp-Editor.dll"), sourceFiles = editorSources, assemblyReferences = result.ToArray() });
+            if (assembliesType == AssembliesType.Editor && scripts[true].Any())
+                result.Add(new Assembly { name = "Assembly-CSharp-Editor", outputPath = Path.Combine(output, "Assembly-CSharp-Editor.dll"), sourceFiles = scripts[true].ToArray(), assemblyReferences = result.ToArray() });
             return result.ToArray();
         }
 

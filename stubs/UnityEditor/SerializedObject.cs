@@ -33,9 +33,10 @@ namespace UnityEditor
                 var replacement = old.gameObject.AddComponent(newType);
                 components.Remove(replacement);
                 components.Insert(components.IndexOf(old), replacement);
+                var oldFields = UnityEngine.Serialization.SerializedFields(old.GetType()).ToList();
                 foreach (var field in UnityEngine.Serialization.SerializedFields(newType))
                 {
-                    var oldField = UnityEngine.Serialization.SerializedFields(old.GetType()).FirstOrDefault(x => x.Name == field.Name);
+                    var oldField = oldFields.FirstOrDefault(x => x.Name == field.Name);
                     if (oldField != null && field.FieldType.IsAssignableFrom(oldField.FieldType)) field.SetValue(replacement, oldField.GetValue(old));
                 }
                 Object.DestroyImmediate(old);
