@@ -33,6 +33,15 @@ public class EditorHelperTests
         Assert.True(File.Exists(Path.Combine(output, "Example.Scripts.dll")));
         Assert.True(File.Exists(Path.Combine(output, "Example.Levels.dll")));
         Assert.False(File.Exists(Path.Combine(output, "Assembly-CSharp-Editor.dll")));
+
+        var scripts = Path.Combine(output, "Example.Scripts.dll");
+        MonoCecilTools.AddOrUpdateUnityAPICompatibilityVersionAttribute(scripts, "2019.4.0f1");
+        MonoCecilTools.AddOrUpdateUnityAPICompatibilityVersionAttribute(scripts, "2020.3.0f1");
+        using (var assembly = Mono.Cecil.AssemblyDefinition.ReadAssembly(scripts))
+        {
+            var attribute = assembly.CustomAttributes.Single(x => x.AttributeType.Name == "UnityAPICompatibilityVersionAttribute");
+            Assert.Equal(new object[] { "2020.3.0f1", true }, attribute.ConstructorArguments.Select(x => x.Value));
+        }
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Dorteria.SimplePlanes.ModTools.Parts;
 using UnityEditor;
@@ -22,13 +23,26 @@ public class InspectorTests
     [Fact]
     public void CloneExistingPartFillsThePartFromBothCatalogues()
     {
-        var part = NewPart("type=OR=Small Engine", "click=Clone Existing Part");
+        var culture = CultureInfo.CurrentCulture;
+        var commaDecimals = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        commaDecimals.NumberFormat.NumberDecimalSeparator = ",";
+        commaDecimals.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = commaDecimals;
+        Part part;
+        try
+        {
+            part = NewPart("type=OR=Small Engine", "click=Clone Existing Part");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         Assert.Equal("Engine", part.Name);
         Assert.Equal(1.5f, part.Mass);
         Assert.Equal(new short[] { 2, 3, 4, -1 }, new[] { part.PrimaryColorIndex, part.Trim1ColorIndex, part.Trim2ColorIndex, part.Trim3ColorIndex });
         Assert.Equal("Engine", part.GetComponent<PartPrefabLink>().PrefabId);
-        Assert.Single(part.GetComponentsInChildren<PartAttachPoint>());
+        Assert.Equal(0.6f, part.GetComponentsInChildren<PartAttachPoint>().Single().transform.localPosition.z);
         Assert.Equal("Small Engine (Clone)", part.DesignerInfo.DisplayName);
         var reference = part.GetComponent<PartModifierReferenceScript>();
         Assert.Equal("Engine", reference.PartModifierId);
@@ -41,7 +55,7 @@ public class InspectorTests
     {
         var part = NewPart("type=OR=Empty Assembly");
         Assert.Contains("Unable to find part id for part: Empty Assembly", TestProject.Run("click=Clone Existing Part"));
-        Assert.True(part.Initialized);
+        Assert.False(part.Initialized);
         Assert.Null(part.GetComponent<PartPrefabLink>());
     }
 
@@ -66,6 +80,8 @@ public class InspectorTests
         var part = NewPart("click=Create New Part", "type=Add Modifiers=Thruster", "click=Add");
         Assert.Contains("[ObjectField] Part Modifier Script: Assets/Scripts/Thruster.cs", Host.Inspectors.Last().DoInspectorGUI());
 
+        Assert.DoesNotContain("Exception", TestProject.Run("type=Part Modifier Script=None"));
+        Assert.Equal("ThrusterModifier", part.GetComponent<PartModifierScript>().GetType().Name);
         TestProject.Run("type=Part Modifier Script=Assets/Scripts/Flap.cs");
 
         Assert.Equal("FlapModifier", part.GetComponent<PartModifierScript>().GetType().Name);

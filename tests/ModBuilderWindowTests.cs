@@ -99,7 +99,12 @@ public class ModBuilderWindowTests
         Directory.CreateDirectory(Path.GetDirectoryName(target));
         File.Delete(Path.Combine(Project, "Assets/_ModAssets_/MyMod-Example.Scripts.dll.bytes"));
         Host.Run("file=" + target);
+        PlayerSettings.bundleIdentifier = "com.Company.ProductName";
+        Host.Run("type=Basic Mod Info=open");
+        Host.Run("type=Mod Author=Jo Doe");
         Host.Run("click=Save Mod - Android");
+        Host.Run("type=Mod Author=Me");
+        Assert.Equal("com.JoDoe.MyMod", PlayerSettings.bundleIdentifier);
 
         using (var bundle = ZipFile.OpenRead(target))
         {

@@ -7,15 +7,16 @@ public class ScriptMenuTests
     [Fact]
     public void LevelScriptDialogWritesALevelThatCompiles()
     {
-        Assert.NotNull(TestProject.Folder);
+        TestProject.ClearScene();
         Host.RunMenu("SimplePlanes/Assets/Level Script");
         Host.Run("type=Script Name=CanyonRun");
-        Host.Run("type=Name=Canyon Run");
+        Host.Run("type=Name=Canyon \"Run\"");
         Host.Run("type=Map Name=Wright Isles");
         Host.Run("click=Ok");
 
         Assert.True(File.Exists(TestProject.PathOf("Assets/Scripts/Levels/CanyonRun.cs")));
-        Assert.Equal(typeof(Dorteria.SimplePlanes.ModTools.Level), TestProject.CompileAndFind("CanyonRun").BaseType);
+        var level = (Dorteria.SimplePlanes.ModTools.Level)System.Activator.CreateInstance(TestProject.CompileAndFind("CanyonRun"));
+        Assert.Equal("Canyon \"Run\"", level.LevelName);
         Assert.DoesNotContain(EditorWindow.OpenWindows, x => x.titleContent.text == "Create Level");
     }
 

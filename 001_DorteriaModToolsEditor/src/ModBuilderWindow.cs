@@ -303,7 +303,7 @@ namespace Dorteria.ModTools.Editor
             if (buildTarget == BuildTarget.Android && PlayerSettings.bundleIdentifier == "com.Company.ProductName")
             {
                 //Set a default bundle identifier because we know we're building for android
-                PlayerSettings.bundleIdentifier = "com." + _modAuthor + "." + _modName.Replace(" ", string.Empty).Replace(".", string.Empty);
+                PlayerSettings.bundleIdentifier = "com." + _modAuthor.Replace(" ", string.Empty).Replace(".", string.Empty) + "." + _modName.Replace(" ", string.Empty).Replace(".", string.Empty);
             }
 
             // Only the Windows standalone graphics settings are changed, even when the editor runs
@@ -474,7 +474,7 @@ namespace Dorteria.ModTools.Editor
                 if (!previewFile.Exists)
                 {
                     EditorUtility.DisplayDialog("File Not Found", "The Steam Workshop preview image file could not be found at path: " + previewFile.FullName, "OK");
-                    File.Create(copiedPreviewFile.FullName);
+                    File.Create(copiedPreviewFile.FullName).Dispose();
                 }
                 else
                 {
@@ -657,7 +657,7 @@ namespace Dorteria.ModTools.Editor
             _assembliesVisible = true;
             _assetsScrollPosition = Vector2.zero;
             _gameObjectsScrollPosition = Vector2.zero;
-            _assetsScrollPosition = Vector2.zero;
+            _assembliesScrollPosition = Vector2.zero;
 
             _modInWork = false;
 

@@ -495,9 +495,9 @@ namespace Dorteria.ModTools.Editor
             {
                 Debug.Log($"Creating asset bundle for '{buildTarget}'");
                 var buildAssetBundleFile = BuildAssetBundle(buildTarget, debugBuild);
-                // BuildAssetBundle either returns a FileInfo or throws, so a failed target
-                // surfaces as an exception. The loop stops at the first failing target.
-                if (buildAssetBundleFile == null)
+                // A failed bundle build returns without throwing and writes no file, so a target
+                // whose bundle is missing stops the loop.
+                if (buildAssetBundleFile == null || !buildAssetBundleFile.Exists)
                 {
                     return false;
                 }
@@ -668,7 +668,7 @@ namespace Dorteria.ModTools.Editor
             {
                 File.WriteAllText(targetPath + ".SteamWorkshop", _buildId.ToString());
 
-                var previewImageFile = new FileInfo(Data.SteamPreviewPath);
+                var previewImageFile = new FileInfo(Data.SteamPreviewPath.Trim());
                 var previewDestFile = new FileInfo(targetPath + ".PreviewImage");
                 if (!previewImageFile.Exists)
                 {

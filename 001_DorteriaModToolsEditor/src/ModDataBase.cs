@@ -139,7 +139,7 @@ namespace Dorteria.ModTools.Editor
             }
 
             // A relative path resolves against the process working directory.
-            var steamPreviewFile = new FileInfo(_steamPreviewPath);
+            var steamPreviewFile = new FileInfo(steamPreviewPath);
             if (!steamPreviewFile.Exists)
             {
                 EditorUtility.DisplayDialog("Invalid Steam Workshop Preview Image", $"The preview image for the mod on the Steam Workshop could not be found at path: {steamPreviewFile.FullName}", "OK");

@@ -27,7 +27,8 @@ namespace Dorteria.ModTools.Editor
 
         public static void AddOrUpdateUnityAPICompatibilityVersionAttribute(string path, string version)
         {
-            var readerParameters = new ReaderParameters { AssemblyResolver = new CustomAssemblyResolver() };
+            using var assemblyResolver = new CustomAssemblyResolver();
+            var readerParameters = new ReaderParameters { AssemblyResolver = assemblyResolver, InMemory = true };
             using (var assemblyDefinition = AssemblyDefinition.ReadAssembly(path, readerParameters))
             {
                 // The type is matched by full name because Cecil exposes the file's attributes as
@@ -55,13 +56,11 @@ namespace Dorteria.ModTools.Editor
                     }
 
                     var type = attribute.ConstructorArguments[0].Type;
-                    attribute.ConstructorArguments.Clear();
-                    attribute.ConstructorArguments.Add(new CustomAttributeArgument(type, version));
+                    attribute.ConstructorArguments[0] = new CustomAttributeArgument(type, version);
                 }
 
-                // The definition was read from this same path and may still hold the file open.
-                // The assembly is therefore written to memory first and copied over the file
-                // afterwards.
+                // The definition was read into memory, so it does not hold the file open. The
+                // assembly is written to memory first and copied over the file afterwards.
                 byte[] bytes;
                 using (var stream = new MemoryStream())
                 {
@@ -84,7 +83,8 @@ namespace Dorteria.ModTools.Editor
         {
             var result = new List<string>();
 
-            var readerParameters = new ReaderParameters { AssemblyResolver = new CustomAssemblyResolver() };
+            using var assemblyResolver = new CustomAssemblyResolver();
+            var readerParameters = new ReaderParameters { AssemblyResolver = assemblyResolver };
             var assemblies = new List<AssemblyDefinition>();
             try
             {
@@ -165,7 +165,8 @@ namespace Dorteria.ModTools.Editor
 
         public static List<string> GetAssemblyReferenceNames(string path)
         {
-            var readerParameters = new ReaderParameters { AssemblyResolver = new CustomAssemblyResolver() };
+            using var assemblyResolver = new CustomAssemblyResolver();
+            var readerParameters = new ReaderParameters { AssemblyResolver = assemblyResolver };
             using (var assemblyDefinition = AssemblyDefinition.ReadAssembly(path, readerParameters))
             {
                 // Returns simple names only, without versions.
@@ -175,7 +176,8 @@ namespace Dorteria.ModTools.Editor
 
         public static void RemoveAssemblyReferences(string path, Func<AssemblyNameReference, bool> condition)
         {
-            var readerParameters = new ReaderParameters { AssemblyResolver = new CustomAssemblyResolver() };
+            using var assemblyResolver = new CustomAssemblyResolver();
+            var readerParameters = new ReaderParameters { AssemblyResolver = assemblyResolver, InMemory = true };
             using (var assemblyDefinition = AssemblyDefinition.ReadAssembly(path, readerParameters))
             {
                 var references = assemblyDefinition.MainModule.AssemblyReferences;

@@ -7,6 +7,7 @@
  */
 namespace Dorteria.SimplePlanes.ModTools.Editor
 {
+   using System;
    using System.CodeDom.Compiler;
    using System.IO;
    using UnityEditor;
@@ -114,12 +115,14 @@ public class %SCRIPT_NAME% : Dorteria.SimplePlanes.ModTools.Level
    }
 }";
 
-               // Each value is inserted verbatim inside a string literal of the generated class.
+               // Each value goes inside a string literal of the generated class, so its backslashes
+               // and double quotes are escaped.
+               Func<string, string> literal = x => (x ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
                string content =
                   Template.Replace("%SCRIPT_NAME%", _levelScriptName ?? string.Empty)
-                     .Replace("%NAME%", _levelName ?? string.Empty)
-                     .Replace("%DESCRIPTION%", _levelDescription ?? string.Empty)
-                     .Replace("%MAP_NAME%", _levelMapName ?? string.Empty);
+                     .Replace("%NAME%", literal(_levelName))
+                     .Replace("%DESCRIPTION%", literal(_levelDescription))
+                     .Replace("%MAP_NAME%", literal(_levelMapName));
 
                File.WriteAllText(scriptFile.FullName, content);
 

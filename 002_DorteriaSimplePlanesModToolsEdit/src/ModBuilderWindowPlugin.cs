@@ -920,6 +920,7 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
                 {
                     Debug.LogError(string.Format("Unable to scan assembly '{0}' because it can not be loaded: {1}",
                         assemblyInfo.Name, e));
+                    continue;
                 }
 
                 // Scanning has its own try, so an error in one assembly is logged and the loop

@@ -271,9 +271,6 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
             _existingPartSelectedIndex = EditorGUILayout.Popup(_existingPartSelectedIndex, _existingPartList.Select(x => new GUIContent(x.DisplayText)).ToArray(), GUILayout.MaxWidth(200), GUILayout.ExpandWidth(true));
             if (GUILayout.Button(new GUIContent("Clone Existing Part", "Clone an existing part in SimplePlanes and then modify it."), GUILayout.MaxWidth(200), GUILayout.ExpandWidth(true)))
             {
-                // Initialized is set before the lookup, so it stays set even when no part id is
-                // found and the exception below is raised.
-                part.Initialized = true;
                 var partName = _existingPartList[_existingPartSelectedIndex].DisplayText;
                 string partId = DesignerParts.GetPartId(partName);
 
@@ -281,6 +278,10 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
                 {
                     throw new Exception("Unable to find part id for part: " + partName);
                 }
+
+                // Initialized is set only once a part id is found, so a failed lookup leaves the
+                // clone picker in place.
+                part.Initialized = true;
 
                 // PartTypes.ClonePart runs first with the part id. DesignerParts.ClonePart then
                 // fills designer info and writes values only into modifier reference components

@@ -44,7 +44,7 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
                 // ObjectField returns the same object until the user picks a different script.
                 if (existingScript != script)
                 {
-                    var newType = existingScript.GetClass();
+                    var newType = existingScript?.GetClass();
                     if (typeof(PartModifier).IsAssignableFrom(newType))
                     {
                         var wrapperTypes = ProjectAssemblies.GetTypes(typeof(PartModifierScript<>).MakeGenericType(newType), false);

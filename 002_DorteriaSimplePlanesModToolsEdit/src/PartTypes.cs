@@ -183,12 +183,12 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
         }
 
         /// <summary>
-        /// Sorted element names of every modifier in every PartType. A modifier used by several
-        /// part types appears once for each use.
+        /// Sorted distinct element names of the modifiers in every PartType. A modifier used by
+        /// several part types appears once.
         /// </summary>
         public static List<string> GetModifierNames()
         {
-            return XDoc.Elements("PartTypes").Elements("PartType").Elements("Modifiers").Elements().Select(x => x.Name.LocalName).OrderBy(x => x).ToList();
+            return XDoc.Elements("PartTypes").Elements("PartType").Elements("Modifiers").Elements().Select(x => x.Name.LocalName).Distinct().OrderBy(x => x).ToList();
         }
     }
 }

@@ -1,6 +1,7 @@
 /*
  * Turns an "x, y, z" XML attribute into a Vector3.
  */
+using System.Globalization;
 using System.Xml.Linq;
 using UnityEngine;
 
@@ -10,7 +11,7 @@ namespace Dorteria.SimplePlanes.ModTools.Editor.Extensions
     {
         /// <summary>
         /// Returns null for a missing attribute or one without exactly three comma parts.
-        /// float.Parse follows the current culture and throws on non-numbers.
+        /// The numbers are read with a dot as decimal separator, whatever the culture; non-numbers throw.
         /// </summary>
         public static Vector3? ToVector3(this XAttribute attribute)
         {
@@ -20,7 +21,7 @@ namespace Dorteria.SimplePlanes.ModTools.Editor.Extensions
 
                 if (values.Length == 3)
                 {
-                    return new Vector3(float.Parse(values[0].Trim()), float.Parse(values[1].Trim()), float.Parse(values[2].Trim()));
+                    return new Vector3(float.Parse(values[0].Trim(), CultureInfo.InvariantCulture), float.Parse(values[1].Trim(), CultureInfo.InvariantCulture), float.Parse(values[2].Trim(), CultureInfo.InvariantCulture));
                 }
             }
 
