@@ -509,7 +509,7 @@ namespace Dorteria.ModTools.Editor
             {
                 byte[] signatureBytes = new byte[4];
                 byte[] compressedSizeBytes = new byte[4];
-                byte[] uncompressedsizeBytes = new byte[4];
+                byte[] uncompressedSizeBytes = new byte[4];
                 byte[] filenameLengthBytes = new byte[2];
                 byte[] extraLengthBytes = new byte[2];
 
@@ -541,7 +541,7 @@ namespace Dorteria.ModTools.Editor
 
                     var compressedSize = BitConverter.ToInt32(compressedSizeBytes, 0);
 
-                    fs.Read(uncompressedsizeBytes, 0, uncompressedsizeBytes.Length);
+                    fs.Read(uncompressedSizeBytes, 0, uncompressedSizeBytes.Length);
 
                     fs.Read(filenameLengthBytes, 0, filenameLengthBytes.Length);
 
@@ -571,12 +571,8 @@ namespace Dorteria.ModTools.Editor
                         filename = filename.Substring(lastDirSep + 1);
                     }
 
-                    // Copied into a new local so the lambda below captures a variable that is not
-                    // reassigned.
-                    var filename2 = filename;
-
                     //remove project assemblies, Unity & System assemblies, Mono.CompilerServices.SymbolWriter.dll
-                    if (ProjectAssemblies.ProjectAssemblyFileNames.Any(x => filename2.ToLower() == x.ToLower()))
+                    if (ProjectAssemblies.ProjectAssemblyFileNames.Any(x => filename.ToLower() == x.ToLower()))
                     {
                         //read the file
                         var fileData = new byte[compressedSize];
@@ -1130,11 +1126,11 @@ namespace Dorteria.ModTools.Editor
             {
                 var name = (string)gameObject.Attribute("name");
                 var path = (string)gameObject.Attribute("path");
-                var modOne = new ModGameObject(name, path);
+                var modGameObject = new ModGameObject(name, path);
 
-                if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(path) && !_gameObjects.Contains(modOne))
+                if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(path) && !_gameObjects.Contains(modGameObject))
                 {
-                    _gameObjects.Add(modOne);
+                    _gameObjects.Add(modGameObject);
                 }
             }
 
@@ -1157,11 +1153,11 @@ namespace Dorteria.ModTools.Editor
                 {
                     var name = (string)assembly.Attribute("name");
                     var path = (string)assembly.Attribute("path");
-                    var modOne = new ModAssembly(name, path, isProjectAssembly);
+                    var modAssembly = new ModAssembly(name, path, isProjectAssembly);
 
-                    if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(path) && !_assemblies.Contains(modOne))
+                    if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(path) && !_assemblies.Contains(modAssembly))
                     {
-                        _assemblies.Add(modOne);
+                        _assemblies.Add(modAssembly);
                     }
                 }
             }
@@ -1381,8 +1377,6 @@ namespace Dorteria.ModTools.Editor
             {
                 _plugins.ForEach(x => x.OnBeforeGameObjectSaved(prefab));
 
-                var childObjects = prefab.GetComponentsInChildren<Transform>(true).ToList().Select(x => x.gameObject).ToList();
-                
                 ObjectExportHelper.PreprocessForExport(_modName, prefab, go => AssetDatabase.GetAssetPath(go), linkedPrefabs);
 
                 AssetDatabase.SaveAssets();
@@ -1549,9 +1543,9 @@ namespace Dorteria.ModTools.Editor
                     return;
                 }
 
-                var gameObjectsToSave = selectedObjects.Select(x => new { x, saveOptions = _plugins.Select(y => y.GetSaveOptions(x)).Where(y => y != null).ToList(), defaultName = x.name, defaultPath = "Assets/_ModAssets_/" + x.name + ".prefab" }).Where(x => !x.saveOptions.Any(y => y.DoNotSave)).Select(x => new
+                var gameObjectsToSave = selectedObjects.Select(x => new { gameObject = x, saveOptions = _plugins.Select(y => y.GetSaveOptions(x)).Where(y => y != null).ToList(), defaultName = x.name, defaultPath = "Assets/_ModAssets_/" + x.name + ".prefab" }).Where(x => !x.saveOptions.Any(y => y.DoNotSave)).Select(x => new
                 {
-                    OriginalObject = x.x,
+                    OriginalObject = x.gameObject,
                     ModGameObject = new ModGameObject(
                         name: x.saveOptions.Select(y => y.GameObjectName).Where(y => !string.IsNullOrEmpty(y)).FirstOrDefault() ?? x.defaultName,
                         path: x.saveOptions.Select(y => y.SavePath).Where(y => !string.IsNullOrEmpty(y)).FirstOrDefault() ?? x.defaultPath
@@ -1785,7 +1779,7 @@ namespace Dorteria.ModTools.Editor
         /// </summary>
         private void WriteManifestFile()
         {
-            var xElement = new XDocument(
+            var manifestDocument = new XDocument(
                 new XElement("ModManifest",
                     new XAttribute("buildID", _buildId),
                     new XElement("Mod",
@@ -1836,11 +1830,11 @@ namespace Dorteria.ModTools.Editor
             // nothing to hand on.
             if (sections.Count > 0)
             {
-                var pluginsElement = new XElement("Sections", sections);
-                xElement.Element("ModManifest").Element("Mod").Add(pluginsElement);
+                var sectionsElement = new XElement("Sections", sections);
+                manifestDocument.Element("ModManifest").Element("Mod").Add(sectionsElement);
             }
 
-            xElement.Save(Path.Combine(_projectDirectory, AssetPaths.ModManifestFile));
+            manifestDocument.Save(Path.Combine(_projectDirectory, AssetPaths.ModManifestFile));
 
             AssetDatabase.Refresh();
 

@@ -247,22 +247,21 @@ namespace Dorteria.ModTools.Editor
         {
             public SerializedPropertiesBase(SerializedObject serializedObject)
             {
-                var root = serializedObject;
-                Name = root.FindProperty(nameof(_name));
-                Author = root.FindProperty(nameof(_author));
-                Description = root.FindProperty(nameof(_description));
-                VersionMajor = root.FindProperty(nameof(_versionMajor));
-                VersionMinor = root.FindProperty(nameof(_versionMinor));
-                LoadPriority = root.FindProperty(nameof(_loadPriority));
-                SteamTitle = root.FindProperty(nameof(_steamTitle));
-                SteamDescription = root.FindProperty(nameof(_steamDescription));
-                SteamVisibility = root.FindProperty(nameof(_steamVisibility));
-                SteamLanguage = root.FindProperty(nameof(_steamLanguage));
-                SteamTags = root.FindProperty(nameof(_steamTags));
-                SteamPreviewPath = root.FindProperty(nameof(_steamPreviewPath));
-                Prefabs = root.FindProperty(nameof(_prefabs));
-                OtherAssets = root.FindProperty(nameof(_otherAssets));
-                Assemblies = root.FindProperty(nameof(_assemblies));
+                Name = serializedObject.FindProperty(nameof(_name));
+                Author = serializedObject.FindProperty(nameof(_author));
+                Description = serializedObject.FindProperty(nameof(_description));
+                VersionMajor = serializedObject.FindProperty(nameof(_versionMajor));
+                VersionMinor = serializedObject.FindProperty(nameof(_versionMinor));
+                LoadPriority = serializedObject.FindProperty(nameof(_loadPriority));
+                SteamTitle = serializedObject.FindProperty(nameof(_steamTitle));
+                SteamDescription = serializedObject.FindProperty(nameof(_steamDescription));
+                SteamVisibility = serializedObject.FindProperty(nameof(_steamVisibility));
+                SteamLanguage = serializedObject.FindProperty(nameof(_steamLanguage));
+                SteamTags = serializedObject.FindProperty(nameof(_steamTags));
+                SteamPreviewPath = serializedObject.FindProperty(nameof(_steamPreviewPath));
+                Prefabs = serializedObject.FindProperty(nameof(_prefabs));
+                OtherAssets = serializedObject.FindProperty(nameof(_otherAssets));
+                Assemblies = serializedObject.FindProperty(nameof(_assemblies));
             }
 
             public SerializedProperty Assemblies { get; }

@@ -53,13 +53,12 @@ namespace Dorteria.ModTools.Editor
 
         public static List<System.Reflection.Assembly> GetAssemblies()
         {
-            var searchNames = ProjectAssemblyNames;
             // Several loaded assemblies can share a simple name. Grouping keeps only the first per
             // name, so ToDictionary does not throw on a duplicate key.
             var loadedAssemblies = AppDomain.CurrentDomain.GetAssemblies().GroupBy(x => x.GetName().Name).ToDictionary(x => x.Key, x => x.First());
-            var list = new List<System.Reflection.Assembly>(searchNames.Count);
+            var list = new List<System.Reflection.Assembly>(ProjectAssemblyNames.Count);
 
-            foreach (var name in searchNames)
+            foreach (var name in ProjectAssemblyNames)
             {
                 // An assembly that is not loaded is logged and skipped. The result can then be
                 // shorter than ProjectAssemblyNames, but it keeps the same order.
@@ -119,22 +118,22 @@ namespace Dorteria.ModTools.Editor
             // Counts requeues in a row. When it reaches the queue length, every remaining assembly
             // has been requeued since the last placement, so no further pass can place any of
             // them.
-            int valuesWithoutChange = 0;
+            int successiveRequeues = 0;
             Queue<UnityEditor.Compilation.Assembly> remainingAssemblies = new Queue<UnityEditor.Compilation.Assembly>(compilationAssemblies);
 
             while (remainingAssemblies.Count > 0)
             {
                 // Example: A and B reference each other. A is requeued (count 1), B is requeued
                 // (count 2), and 2 >= 2 throws, listing both with their references.
-                if (valuesWithoutChange >= remainingAssemblies.Count)
+                if (successiveRequeues >= remainingAssemblies.Count)
                 {
                     string message = $"Unable to determine load order for assemblies. Either there is a circular dependency or the code is bugged.";
 
-                    foreach (var missing in remainingAssemblies)
+                    foreach (var remainingAssembly in remainingAssemblies)
                     {
-                        message += $"{Environment.NewLine}{missing.name}";
+                        message += $"{Environment.NewLine}{remainingAssembly.name}";
 
-                        foreach (var dependency in missing.assemblyReferences)
+                        foreach (var dependency in remainingAssembly.assemblyReferences)
                         {
                             message += $"{Environment.NewLine}    Ref: {dependency.name}";
                         }
@@ -145,9 +144,9 @@ namespace Dorteria.ModTools.Editor
 
                 bool hasUnloadedDependencies = false;
 
-                var assemblyCurrent = remainingAssemblies.Dequeue();
+                var currentAssembly = remainingAssemblies.Dequeue();
 
-                foreach (var dependency in assemblyCurrent.assemblyReferences)
+                foreach (var dependency in currentAssembly.assemblyReferences)
                 {
                     foreach (var reference in remainingAssemblies)
                     {
@@ -163,15 +162,15 @@ namespace Dorteria.ModTools.Editor
 
                 if (hasUnloadedDependencies)
                 {
-                    valuesWithoutChange++;
-                    remainingAssemblies.Enqueue(assemblyCurrent);
+                    successiveRequeues++;
+                    remainingAssemblies.Enqueue(currentAssembly);
                 }
                 else
                 {
                     // Reset because one more assembly has been placed, which may unblock the ones
                     // already requeued.
-                    valuesWithoutChange = 0;
-                    projectAssembliesInOrder.Add(assemblyCurrent.name);
+                    successiveRequeues = 0;
+                    projectAssembliesInOrder.Add(currentAssembly.name);
                 }
             }
 

@@ -67,9 +67,9 @@ namespace Dorteria.ModTools.Editor
         static UnityBuildUtility()
         {
             var editorAssembly = typeof(UnityEditor.Editor).Assembly;
-            // The name says internal, but these flags only find public static members, so the
-            // methods must be public on that internal type or GetMethod returns null.
-            var internalFlags = BindingFlags.Static | BindingFlags.Public;
+            // These flags only find public static members, so the methods must be public on that
+            // internal type or GetMethod returns null.
+            var publicStaticFlags = BindingFlags.Static | BindingFlags.Public;
             _typeEditorCompilationInterface = editorAssembly
                 .GetType("UnityEditor.Scripting.ScriptCompilation.EditorCompilationInterface", true);
             _typeEditorScriptCompilationOptions = editorAssembly
@@ -78,15 +78,15 @@ namespace Dorteria.ModTools.Editor
             // CreateDelegate needs the exact signature to match. Any mismatch throws here, so
             // failures show up at first use rather than mid-build.
             _dirtyAllScripts = (Action)_typeEditorCompilationInterface
-                .GetMethod("DirtyAllScripts", internalFlags)
+                .GetMethod("DirtyAllScripts", publicStaticFlags)
                 .CreateDelegate(typeof(Action));
 
             _getCompileScriptsOutputDirectory = (Func<string>)_typeEditorCompilationInterface
-                .GetMethod("GetCompileScriptsOutputDirectory", internalFlags)
+                .GetMethod("GetCompileScriptsOutputDirectory", publicStaticFlags)
                 .CreateDelegate(typeof(Func<string>));
 
             _setCompileScriptsOutputDirectory = (Action<string>)_typeEditorCompilationInterface
-                .GetMethod("SetCompileScriptsOutputDirectory", internalFlags)
+                .GetMethod("SetCompileScriptsOutputDirectory", publicStaticFlags)
                 .CreateDelegate(typeof(Action<string>));
 
             // CompileScripts takes an internal enum that this code can't name, so it is invoked
@@ -104,7 +104,7 @@ namespace Dorteria.ModTools.Editor
 
             // This lookup uses the same public static flags; a null result would only surface when
             // the delegate is first invoked.
-            _methodPollCompilation = _typeEditorCompilationInterface.GetMethod("PollCompilation", internalFlags);
+            _methodPollCompilation = _typeEditorCompilationInterface.GetMethod("PollCompilation", publicStaticFlags);
             _pollCompilation = () => (CompileStatus)_methodPollCompilation.Invoke(null, new object[] { });
         }
 
@@ -199,7 +199,7 @@ namespace Dorteria.ModTools.Editor
                     Debug.Log($"Script building complete. Compilation Status: {buildStatus}");
                 }
 
-                // Idle also counts as success, although line 170 logs it as an error.
+                // Idle also counts as success, although it is logged above as an error.
                 return buildStatus == CompileStatus.CompilationComplete || buildStatus == CompileStatus.Idle;
             }
             finally
