@@ -41,14 +41,14 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
         public static void ClonePart(string partName, Part part)
         {
             // First look for the root part in question in the XML.
-            var desingerPart = XDoc.Elements("DesignerParts").Elements("DesignerPart").Where(x => (string)x.Attribute("name") == partName).FirstOrDefault();
+            var designerPart = XDoc.Elements("DesignerParts").Elements("DesignerPart").Where(x => (string)x.Attribute("name") == partName).FirstOrDefault();
 
-            if (desingerPart == null)
+            if (designerPart == null)
             {
                 throw new Exception("Unable to find designer part with name: " + partName);
             }
 
-            var partElement = desingerPart.Elements("Assembly").Elements("Parts").Elements("Part").FirstOrDefault();
+            var partElement = designerPart.Elements("Assembly").Elements("Parts").Elements("Part").FirstOrDefault();
 
             if (partElement == null)
             {
@@ -57,9 +57,9 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
 
             // The display name gets a suffix, so "Wing" becomes "Wing (Clone)"; position and
             // rotation are parsed from the first Part element's attributes.
-            part.DesignerInfo.DisplayName = (string)desingerPart.Attribute("name") + " (Clone)";
-            part.DesignerInfo.Category = (string)desingerPart.Attribute("category");
-            part.DesignerInfo.Description = (string)desingerPart.Attribute("description");
+            part.DesignerInfo.DisplayName = (string)designerPart.Attribute("name") + " (Clone)";
+            part.DesignerInfo.Category = (string)designerPart.Attribute("category");
+            part.DesignerInfo.Description = (string)designerPart.Attribute("description");
             part.DesignerInfo.Position = partElement.Attribute("position").ToVector3().Value;
             part.DesignerInfo.Rotation = partElement.Attribute("rotation").ToVector3().Value;
 

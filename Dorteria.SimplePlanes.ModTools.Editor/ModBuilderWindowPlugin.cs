@@ -145,7 +145,7 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
             // "Wing".
             if (part != null)
             {
-                // Ensure the part te name does not contain invalid characters.
+                // Ensure the part name does not contain invalid characters.
                 if (string.IsNullOrEmpty(part.Name))
                 {
                     // The message shows the game object's name (part.name) because the Part's own
@@ -783,9 +783,9 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
 
             // Create the part XML definition.
             var partXmlPath = Path.Combine("Assets/_ModAssets_/", string.Format("Parts/{0}.xml", part.Name));
-            // Despite its name, this holds the prefab's asset path, or null when no prefab is
-            // given. It is passed to the part-type XML and stored as the manifest's prefabPath.
-            var partXmlPathRelative = prefab != null ? AssetDatabase.GetAssetPath(prefab) : null;
+            // The prefab's asset path, or null when no prefab is given. It is passed to the
+            // part-type XML and stored as the manifest's prefabPath.
+            var prefabPath = prefab != null ? AssetDatabase.GetAssetPath(prefab) : null;
             var fileInfo = new FileInfo(partXmlPath);
             var directoryInfo = fileInfo.Directory;
             // Creates the Parts folder on first use so that Save does not fail.
@@ -800,7 +800,7 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
             var partXml = new XDocument(
                 new XElement("Part",
                     new XAttribute("name", part.Name),
-                    part.GeneratePartTypeXml(ModName, partXmlPathRelative),
+                    part.GeneratePartTypeXml(ModName, prefabPath),
                     part.GenerateDesignerPartXml(ModName, AssetDatabase.GetAssetPath)));
 
             partXml.Save(partXmlPath);
@@ -809,19 +809,19 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
             _parts.RemoveAll(x => x.Name == part.Name);
             // The arguments are the name, then the prefab path (null without a prefab), then the
             // XML file path.
-            _parts.Add(new ModPartInfo(part.Name, partXmlPathRelative, partXmlPath));
+            _parts.Add(new ModPartInfo(part.Name, prefabPath, partXmlPath));
             _parts = _parts.OrderBy(x => x.Name).ToList();
             UpdateManifest();
 
             if(prefab != null)
             { 
                 // Remove simple planes mod designer scripts from the part hierarchy.
-                foreach (var attachPointComponents in part.GetComponentsInChildren<PartAttachPoint>(true))
+                foreach (var attachPoint in part.GetComponentsInChildren<PartAttachPoint>(true))
                 {
                     // Attach points lose their whole game object, children included. The modifier
                     // scripts below lose only the component. Destroying assets is allowed because
                     // the prefab is an asset.
-                    UnityEngine.Object.DestroyImmediate(attachPointComponents.gameObject, true);
+                    UnityEngine.Object.DestroyImmediate(attachPoint.gameObject, true);
                 }
 
                 foreach (var modifierComponent in part.GetComponentsInChildren<PartModifierScript>(true))
@@ -981,7 +981,7 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
 
             var tags = tagManager.FindProperty("tags");
 
-            // The original 6 tags are retained, and 20 extra slots are reserved for mod tags.
+            // The game's 4 tags are retained, and 20 extra slots are reserved for mod tags.
             var requiredTags = new Dictionary<int, string>()
             {
                 {0, "dirt"},

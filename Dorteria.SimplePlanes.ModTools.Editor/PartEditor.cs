@@ -99,7 +99,7 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
         static PartEditor()
         {
             var simplePlanesPartNames = DesignerParts.GetPartNames();
-            var predefinedmodifierNames = PartTypes.GetModifierNames();
+            var predefinedModifierNames = PartTypes.GetModifierNames();
             var scriptModifierTypes =
                 ProjectAssemblies.GetTypes<PartModifierScript>(false);
 
@@ -109,7 +109,7 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
             _modifierList.Add(new ModifierListEntry(CreateNewModifierDisplayText, false));
             _modifierList.AddRange(scriptModifierTypes.Select(x => new ModifierListEntry(x.Name, x)).OrderBy(x => x.DisplayText));
             _modifierList.Add(new ModifierListEntry("---------------------", true));
-            _modifierList.AddRange(predefinedmodifierNames.Select(x => new ModifierListEntry(x, false)));
+            _modifierList.AddRange(predefinedModifierNames.Select(x => new ModifierListEntry(x, false)));
         }
 
         public override void OnInspectorGUI()
@@ -222,9 +222,9 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
             EditorGUILayout.EndHorizontal();
 
             EditorGUILayout.BeginHorizontal();
-            var attachButtonContent = "Add attachment points to the part. Parts can only be attached at attachment points facing each other.";
-            EditorGUILayout.PrefixLabel(new GUIContent("Attach Points", attachButtonContent));
-            if (GUILayout.Button(new GUIContent("Add Attach Point", attachButtonContent)))
+            var attachPointsTooltip = "Add attachment points to the part. Parts can only be attached at attachment points facing each other.";
+            EditorGUILayout.PrefixLabel(new GUIContent("Attach Points", attachPointsTooltip));
+            if (GUILayout.Button(new GUIContent("Add Attach Point", attachPointsTooltip)))
             {
                 var attachPoints = part.GetComponentsInChildren<PartAttachPoint>();
                 // Numbering counts the attach points already under the part, so with two present

@@ -40,11 +40,11 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
             // drawn.
             if (script != null)
             {
-                var existingScript = (MonoScript)EditorGUILayout.ObjectField(new GUIContent("Part Modifier Script", string.Empty), script, typeof(MonoScript), false);
+                var selectedScript = (MonoScript)EditorGUILayout.ObjectField(new GUIContent("Part Modifier Script", string.Empty), script, typeof(MonoScript), false);
                 // ObjectField returns the same object until the user picks a different script.
-                if (existingScript != script)
+                if (selectedScript != script)
                 {
-                    var newType = existingScript?.GetClass();
+                    var newType = selectedScript?.GetClass();
                     if (typeof(PartModifier).IsAssignableFrom(newType))
                     {
                         var wrapperTypes = ProjectAssemblies.GetTypes(typeof(PartModifierScript<>).MakeGenericType(newType), false);
@@ -53,16 +53,16 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
                         if (wrapperTypes.Count == 1)
                         {
                             // The modifier is being changed, but the script type (want to retain the editor settings)
-                            var scripts2 = AssetDatabase.FindAssets(wrapperTypes[0].Name + " t:Script")
+                            var wrapperScripts = AssetDatabase.FindAssets(wrapperTypes[0].Name + " t:Script")
                                 .Select(x => (MonoScript)AssetDatabase.LoadAssetAtPath(AssetDatabase.GUIDToAssetPath(x), typeof(MonoScript)))
                                 .Where(x => x.GetClass() == wrapperTypes[0]);
-                            var script2 = scripts2.FirstOrDefault();
-                            if (script2 != null)
+                            var wrapperScript = wrapperScripts.FirstOrDefault();
+                            if (wrapperScript != null)
                             {
                                 // Assigning m_Script switches the target to the new wrapper class,
                                 // and ApplyModifiedProperties below commits the change.
                                 var scriptProperty = this.serializedObject.FindProperty("m_Script");
-                                scriptProperty.objectReferenceValue = script2;
+                                scriptProperty.objectReferenceValue = wrapperScript;
                             }
                         }
                     }
@@ -71,7 +71,7 @@ namespace Dorteria.SimplePlanes.ModTools.Editor
                         // A component script that is not a modifier is assigned directly as the
                         // target's script.
                         var scriptProperty = this.serializedObject.FindProperty("m_Script");
-                        scriptProperty.objectReferenceValue = existingScript;
+                        scriptProperty.objectReferenceValue = selectedScript;
                     }
                 }
             }
